@@ -1,0 +1,34 @@
+using ZWave.ZnifferApplication;
+using System.Threading;
+using ZWaveZniffer.Enums;
+using ZWaveZniffer.Interfaces;
+
+namespace ZWaveZniffer
+{
+    public class HCmdClassCommand : CommandBaseEx
+    {
+        private ITraceModel CurrentTraceModel;
+
+        public HCmdClassCommand(IZnifferService znifferService, ITraceModel traceModel)
+            : base(znifferService)
+        {
+            CurrentTraceModel = traceModel;
+            // Enabled only while a frame is selected.
+            SetCanExecute(param => CurrentTraceModel.SelectedItem != null);
+        }
+
+        #region Overrides
+        protected override void ExecuteInner(object parameter, CancellationToken cancellationToken)
+        {
+            // Stays null if the selection disappears before execution; HighlightAsFrame then gets
+            // null.
+            DataItem di = null;
+            if (CurrentTraceModel.SelectedItem != null)
+            {
+                di = ZnifferService.InnerZnifferFrames.GetItem(CurrentTraceModel.SelectedItem);
+            }
+            CurrentTraceModel.HighlightAsFrame(di, HighlightFrameModes.CommandClass);
+        }
+        #endregion
+    }
+}

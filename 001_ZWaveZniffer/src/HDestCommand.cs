@@ -1,0 +1,30 @@
+using System.Threading;
+
+namespace ZWaveZniffer
+{
+    // ? h-cB command;
+    // @h-cB;
+    public class HDestCommand : CommandBaseEx
+    {
+        Interfaces.ITraceModel CurrentTraceModel;
+
+        public HDestCommand(Interfaces.IZnifferService znifferService, Interfaces.ITraceModel traceModel)
+            : base(znifferService)
+        {
+            CurrentTraceModel = traceModel;
+            SetCanExecute(param => CurrentTraceModel.SelectedItem != null);
+        }
+
+        /// <summary>
+        /// Same shape as the other highlight commands; only the highlight mode differs, here
+        /// Destination.
+        /// </summary>
+        protected override void ExecuteInner(object parameter, CancellationToken cancellationToken)
+        {
+            ZWave.ZnifferApplication.DataItem dataItem = null;
+            if (CurrentTraceModel.SelectedItem != null)
+                dataItem = ZnifferService.InnerZnifferFrames.GetItem(CurrentTraceModel.SelectedItem);
+            CurrentTraceModel.HighlightAsFrame(dataItem, Enums.HighlightFrameModes.Destination);
+        }
+    }
+}

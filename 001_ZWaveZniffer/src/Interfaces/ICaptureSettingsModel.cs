@@ -1,0 +1,10 @@
+namespace ZWaveZniffer.Interfaces
+{
+  /// <summary>
+  /// Dialog model that exposes one capture settings object for editing.
+  /// </summary>
+  public interface ICaptureSettingsModel
+  {
+    Utils.CaptureSettings Item { get; set; }
+  }
+}

@@ -1,0 +1,19 @@
+using System.Threading;
+using ZWaveZniffer.Enums;
+using ZWaveZniffer.Interfaces;
+
+namespace ZWaveZniffer
+{
+    // @reset-sort
+    public class ResetSortCommand : CommandBaseEx
+    {
+        public ResetSortCommand(Interfaces.IZnifferService znifferService) : base(znifferService) { }
+
+        /// <summary>
+        /// The command performs no action.
+        /// </summary>
+        protected override void ExecuteInner(object parameter, CancellationToken cancellationToken)
+        {
+        }
+    }
+}

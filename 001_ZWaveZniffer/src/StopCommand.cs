@@ -1,0 +1,22 @@
+using System.Threading;
+
+namespace ZWaveZniffer
+{
+    // ok
+    // /b
+    // Stop capturing
+    public class StopCommand: CommandBaseEx
+    {
+        public StopCommand(Interfaces.IZnifferService znifferService) : base(znifferService)
+        {
+            // Stop is enabled only while capturing is started or paused.
+            SetCanExecute(param => ZnifferModel.State == AppDocumentStates.Started || ZnifferModel.State == AppDocumentStates.Paused);
+        }
+
+        protected override void ExecuteInner(object parameter, CancellationToken cancellationToken)
+        {
+            ZnifferService.Stop();
+            ZnifferService.ZnifferModel.NotifyZnifferChanged(Enums.NotifyZnifferProperty.ToggleZniffer, false);
+        }
+    }
+}
