@@ -1,0 +1,60 @@
+// Stand-in for the outside ZWave library: the generated shape of COMMAND_CLASS_SECURITY (S0).
+namespace ZWave.CommandClasses
+{
+  public class COMMAND_CLASS_SECURITY
+  {
+    public const byte ID = 0x98;
+
+    /// <summary>
+    /// 0x98 0x81 (or 0xC1 with nonce get): 8-byte initialization vector (sender nonce), encrypted
+    /// properties byte and command bytes, receiver nonce identifier, 8-byte message authentication code.
+    /// </summary>
+    public class SECURITY_MESSAGE_ENCAPSULATION
+    {
+      public const byte ID = 0x81;
+      public const byte ID_NONCE_GET = 0xC1;
+
+      public byte[] initializationVector = new byte[0];
+      public Tproperties1 properties1;
+      public byte[] commandByte = new byte[0];
+      public byte receiversNonceIdentifier;
+      public byte[] messageAuthenticationCode = new byte[0];
+
+      public struct Tproperties1
+      {
+        public byte sequenceCounter;
+        public byte sequenced;
+        public byte secondFrame;
+        public byte reserved;
+
+        public static implicit operator Tproperties1(byte data)
+        {
+          return new Tproperties1
+          {
+            sequenceCounter = (byte)(data & 0x0F),
+            sequenced = (byte)((data >> 4) & 0x01),
+            secondFrame = (byte)((data >> 5) & 0x01),
+            reserved = (byte)(data >> 6)
+          };
+        }
+
+        public static implicit operator byte(Tproperties1 prm)
+        {
+          return (byte)((prm.sequenceCounter & 0x0F) | ((prm.sequenced & 0x01) << 4) | ((prm.secondFrame & 0x01) << 5) | (prm.reserved << 6));
+        }
+      }
+
+      public static implicit operator SECURITY_MESSAGE_ENCAPSULATION(byte[] data)
+      {
+        var ret = new SECURITY_MESSAGE_ENCAPSULATION();
+        var reader = new CommandReader(data, 2);
+        ret.initializationVector = reader.Bytes(8);
+        ret.properties1 = reader.Byte();
+        ret.commandByte = reader.Bytes(reader.Left - 9);
+        ret.receiversNonceIdentifier = reader.Byte();
+        ret.messageAuthenticationCode = reader.Bytes(8);
+        return ret;
+      }
+    }
+  }
+}
