@@ -28,7 +28,15 @@ namespace ZWaveZniffer
             bool isResult = ZnifferService.ShowDialog(ZnifferModel.SaveFileDialog, new DialogSettings());
             if (isResult == true)
             {
-                _ = ZnifferModel.SaveFileDialog.FileName;
+                var homes = new Dictionary<int, ZHome>();
+                foreach (var item in ZnifferModel.TraceModel.ZnifferFrames)
+                {
+                    var di = ZnifferService.InnerZnifferFrames.GetItem(item);
+                    if (di != null)
+                        ProcessDataItem(homes, di);
+                }
+                using (var sw = new StreamWriter(ZnifferModel.SaveFileDialog.FileName))
+                    WriteGraph(sw, homes);
             }
         }
         #endregion

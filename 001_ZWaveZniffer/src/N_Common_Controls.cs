@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Utils;
 using Utils.UI;
-using Utils.UI.Collections;
 using ZWave;
 using ZWaveZniffer.Interfaces;
 

@@ -252,6 +252,17 @@ namespace ZWaveZniffer
         #endregion //IProgrammerModel Members
 
         /// <summary>
+        /// Flashes the embedded image over the transport client that already holds the module's
+        /// programming port; without a log service the steps are logged to the console.
+        /// </summary>
+        public ExitCodes ProgramFlash(ITransportClient transportClient)
+        {
+            this.LogService = this.LogService ?? new TextLogService();
+            this.ProgramFlashData = this.Programmer.CalibrationData;
+            return this.ProgramFlashInner(this.Programmer.Connect(transportClient) == CommunicationStatuses.Done);
+        }
+
+        /// <summary>
         /// The image is copied into a fresh 128 KB buffer: longer data is cut off and shorter data
         /// is zero-padded. Example: a 100,000-byte file leaves 31,072 zero bytes at the end before
         /// the CRC is added.

@@ -1,7 +1,6 @@
 using Utils;
 using Utils.UI;
 using Utils.UI.Interfaces;
-using Utils.UI.Collections;
 
 namespace ZWaveZniffer
 {

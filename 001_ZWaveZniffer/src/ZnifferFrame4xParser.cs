@@ -406,7 +406,7 @@ namespace ZWaveZniffer
             return dataItem;
         }
 
-        private static void ParseHeaderWithCrc(FrameDefinition frameDefinition, ZnifferApplication.DataItem dataItem)
+        internal static void ParseHeaderWithCrc(FrameDefinition frameDefinition, ZnifferApplication.DataItem dataItem)
         {
             if (frameDefinition != null)
             {

@@ -97,6 +97,45 @@ public class PathValidationRule : ValidationRule
 }
 
 /// <summary>
+///     An IPv4 address with an optional port, e.g. "192.168.0.10" or "192.168.0.10:4905".
+/// </summary>
+public class IPAddressOptionalPortValidationRule : ValidationRule
+{
+    public override ValidationResult Validate(object value, CultureInfo cultureInfo)
+    {
+        var parts = ((value as string) ?? "").Trim().Split(':');
+        if (parts.Length > 2 || !Tools.TryParseIPv4(parts[0], out _))
+            return new ValidationResult(false, "Not a valid IPv4 address.");
+        if (parts.Length == 2 && (!int.TryParse(parts[1], NumberStyles.None, CultureInfo.InvariantCulture, out var port) || port < 1 || port > 65535))
+            return new ValidationResult(false, "Port must be a number from 1 to 65535.");
+        return ValidationResult.ValidResult;
+    }
+}
+
+/// <summary>
+///     A stored column width to a DataGridLength and back. Zero or less sizes the column
+///     automatically. While IsEnabled is false, widths set by the grid are not written back, so
+///     auto-sizing leaves the stored widths alone until the measured widths are applied.
+/// </summary>
+public class IntToDataGridLengthConverter : IValueConverter
+{
+    public static bool IsEnabled { get; set; } = true;
+
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        var width = value == null ? 0 : System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
+        return width > 0 ? new DataGridLength(width) : DataGridLength.Auto;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        if (IsEnabled && value is DataGridLength length && length.IsAbsolute)
+            return System.Convert.ChangeType(length.Value, targetType, CultureInfo.InvariantCulture);
+        return Binding.DoNothing;
+    }
+}
+
+/// <summary>
 ///     Class BitMaskConverter.
 /// </summary>
 /// <seealso cref="IValueConverter" />

@@ -5,6 +5,6 @@ namespace ZWaveZniffer.Interfaces
   /// </summary>
   public interface ICaptureSettingsModel
   {
-    Utils.CaptureSettings Item { get; set; }
+    Utils.UI.CaptureSettings Item { get; set; }
   }
 }

@@ -7,7 +7,6 @@ using ZWave.Xml.FrameHeader;
 using ZWave.ZnifferApplication;
 using ZWaveZniffer.Colors;
 using ZWaveZniffer.Enums;
-using ZWaveZniffer.Utils;
 
 namespace ZWaveZniffer.Interfaces
 {

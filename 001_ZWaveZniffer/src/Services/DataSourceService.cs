@@ -10,7 +10,6 @@ using Utils.UI;
 using ZWave;
 using ZWave.Enums;
 using ZWave.Layers;
-using ZWave.Layers.Application;
 using ZWave.Layers.Session;
 using ZWave.Layers.Transport;
 using ZWave.Xml.FrameHeader;

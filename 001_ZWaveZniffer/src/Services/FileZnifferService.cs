@@ -146,8 +146,8 @@ namespace ZWaveZniffer.Services
         {
           byte[] tmpData = e.Value.GetDataBuffer();
           var cid = e.Value.SessionId;
-          var ctx4x = this.GetParserCtx(cid, _parserCtxsZnf);
-          var ctx3x = this.GetParserCtx(cid, _parserCtxsZnfLegacy);
+          var ctx4x = GetParserCtx(cid, _parserCtxsZnf);
+          var ctx3x = GetParserCtx(cid, _parserCtxsZnfLegacy);
 
           // first, attempt to parse as a 4.x frame
           if (ctx4x.FrameCount > 0 || ctx3x.FrameCount == 0)

@@ -7,18 +7,13 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using Utils;
-using Utils.Ranges;
-using ZWave.Logger;
 using ZWave.Xml.Application;
 using ZWaveZnifferUI.ViewModels;
 using Cursors = System.Windows.Input.Cursors;
 using DataGrid = System.Windows.Controls.DataGrid;
 using MessageBox = System.Windows.MessageBox;
 using UserControl = System.Windows.Controls.UserControl;
-using ZWaveZnifferUI.ViewModels.IVMs;
-using ZWaveZnifferUI.ViewModels.ViewModelBase;
 using TextBox = System.Windows.Controls.TextBox;
-using ZWaveZnifferUI.Views.Dialogs;
 
 namespace ZWaveZnifferUI.Views
 {

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using ZWaveZniffer;
 using Utils;
-using ZWave.Descriptor;
 using ZWave.Xml.Application;
 using Clipboard = System.Windows.Clipboard;
 using Color = System.Windows.Media.Color;
@@ -21,14 +20,9 @@ using UserControl = System.Windows.Controls.UserControl;
 using MessageBox = System.Windows.MessageBox;
 using DragDrop = System.Windows.DragDrop;
 using ZWaveZnifferUI.ViewModels;
-using ZWaveZnifferUI.Views.HelpViews;
-using ZWave.Config;
 using Application = System.Windows.Application;
 using Cursors = System.Windows.Input.Cursors;
-using ZWaveZnifferUI.ViewModels.IVMs;
-using Utils.Ranges;
 using ZWave.CommandClasses;
-using ZWaveZnifferUI.Views.Dialogs;
 
 namespace ZWaveZnifferUI.Views
 {

@@ -1,4 +1,4 @@
-namespace ZWaveZnifferUI.ViewModels
+namespace ZWaveZniffer
 {
     using Utils.UI;
     using ZWaveZniffer.Interfaces;

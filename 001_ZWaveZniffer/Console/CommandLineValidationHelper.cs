@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
+using ZWave.Xml.FrameHeader;
 using ZWaveZniffer.Services;
 
 namespace ZWaveZniffer
@@ -12,10 +13,11 @@ namespace ZWaveZniffer
     /// </summary>
     public static class CommandLineValidationHelper
     {
+        public static string VersionLine => "Z-Wave Zniffer " + Environment.Version + "console";
+
         public static void ShowUsage()
         {
-            Console.WriteLine("\r\n" + "Z-Wave Zniffer " + Environment.Version +
-                              "console" +
+            Console.WriteLine("\r\n" + VersionLine +
                               "\r\nOptions:\r\n\r\n-s|--source         Serial Port name.\r\n-f|--frequency      Radio Frequency (EU,US,etc..).\r\n-b|--baudrate       Baud Rate\r\n-v|--version        Display Z-Wave Zniffer version\r\n-h|--help           Show help.");
         }
 
@@ -229,11 +231,21 @@ namespace ZWaveZniffer
         }
 
         /// <summary>
-        /// Always returns -1, so every -f value fails validation.
+        /// The radio frequency definitions that -f names are looked up in.
+        /// </summary>
+        public static FrameDefinition FrameDefinition { get; set; }
+
+        /// <summary>
+        /// Returns the code of the radio frequency of that name (case-insensitive), or -1.
         /// </summary>
         public static int GetFrequencyByName(string frequency)
         {
             int result = -1;
+            var radioFrequency = FrameDefinition?.RadioFrequency?.FirstOrDefault(x => string.Equals(x.Name, frequency, StringComparison.OrdinalIgnoreCase));
+            if (radioFrequency != null)
+            {
+                result = radioFrequency.Code;
+            }
 
             return result;
         }

@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Threading;
+using ZWave.Layers;
 using ZWaveZniffer.Services;
 
 namespace ZWaveZniffer
@@ -33,9 +35,9 @@ public class CommandLineConsole
     }
     private void ProcessCommandLine(IDictionary<ConsoleCommands, string> commands)
     {
-        // Source and Frequency are handled first, whatever their order on the command line; they
-        // are removed so the second loop does not handle them again.
-        foreach (var key in new ConsoleCommands[] { ConsoleCommands.Source, ConsoleCommands.Frequency })
+        // Frequency and Source are handled first, whatever their order on the command line, so the
+        // frequency is set before the capture starts; they are removed so the second loop does not handle them again.
+        foreach (var key in new ConsoleCommands[] { ConsoleCommands.Frequency, ConsoleCommands.Source })
         {
             if (commands.ContainsKey(key))
             {
@@ -50,27 +52,27 @@ public class CommandLineConsole
     }
     private void ProcessCommandArgs(ConsoleCommands commandKey, string commandValue)
     {
-        UIStatusObject uiStatusObject = new UIStatusObject();
         Console.WriteLine(commandValue);
         switch (commandKey)
         {
             case ConsoleCommands.Source:
-                uiStatusObject.LastUsedSerialPort = commandValue;
+                ZnifferService.ZnifferModel.DataSource = new SerialPortDataSource(commandValue, BaudRates.BaudRate115200);
+                ZnifferService.ZnifferModel.StoragePath = ZnifferService.GetTempFileName(ZnifferService.WorkingStoragePre, ".zlf", 0);
+                ZnifferService.ZnifferModel.TraceModel.ZnifferFrames.CollectionChanged += ZnifferFrames_CollectionChanged;
+                ZnifferService.Start(CancellationToken.None);
+                // Blocks until a line is read, which keeps the process printing frames.
+                Console.ReadLine();
+                ZnifferService.Stop();
                 break;
             case ConsoleCommands.Frequency:
-                uiStatusObject.LastUsedFrequency = 0x00;
+                ZnifferService.ZnifferModel.CurrentFrequency = (byte)CommandLineValidationHelper.GetFrequencyByName(commandValue);
+                break;
+            case ConsoleCommands.Version:
+                Console.WriteLine(CommandLineValidationHelper.VersionLine);
                 break;
             default:
                 break;
         }
-
-        // The handler is attached again on each command, so with several commands every frame is
-        // printed several times.
-        ZnifferService.ZnifferModel.TraceModel.ZnifferFrames.CollectionChanged += ZnifferFrames_CollectionChanged;
-
-        // Blocks until a line is read, which keeps the process printing frames; each command waits
-        // for its own Enter.
-        Console.ReadLine();
     }
     private void ZnifferFrames_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
