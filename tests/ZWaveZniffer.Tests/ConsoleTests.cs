@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace ZWaveZniffer.Tests
+{
+    /// <summary>
+    /// Job 15: the console program's own start, Program.Main, with its options.
+    /// </summary>
+    public class ConsoleTests
+    {
+        private static string RunConsole(params string[] args)
+        {
+            var output = new StringWriter();
+            var stdout = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                typeof(CommandLineConsole).Assembly.EntryPoint.Invoke(null, new object[] { args });
+            }
+            finally
+            {
+                Console.SetOut(stdout);
+            }
+            return output.ToString();
+        }
+
+        [Theory]
+        [InlineData("-h", "Options:")]
+        [InlineData("--unknown", "Options:")]
+        [InlineData("-s NO_SUCH_PORT", "IncorrectSerialPort")]
+        public void OptionsThatStartNothingPrintTheirMessage(string args, string expected)
+        {
+            Assert.Contains(expected, RunConsole(args.Split(' ')));
+        }
+
+        [Theory]
+        [InlineData("eu", true)]
+        [InlineData("NOWHERE", false)]
+        public void FrequencyIsAcceptedOnlyByItsNameInTheDefinitions(string name, bool accepted)
+        {
+            // -v runs only when every option passed validation.
+            var output = RunConsole("-f", name, "-v");
+
+            Assert.Equal(accepted, output.Contains(CommandLineValidationHelper.VersionLine));
+            if (accepted)
+            {
+                Assert.NotEqual(-1, CommandLineValidationHelper.GetFrequencyByName(name));
+            }
+        }
+    }
+}
