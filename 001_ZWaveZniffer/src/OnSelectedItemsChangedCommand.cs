@@ -117,9 +117,8 @@ namespace ZWaveZniffer
                     var firstDataItemFiltered = ZnifferService.InnerZnifferFrames.GetItem(minSelectedItem);
                     if(firstDataItemFiltered != null)
                     {
-                        // A minimum index of zero or a single index falls through to the
-                        // single-line form.
-                        if(minSelectedItem.Value > 0 && maxSelectedItem.Value > minSelectedItem.Value)
+                        // A single index falls through to the single-line form.
+                        if(maxSelectedItem.Value > minSelectedItem.Value)
                         {
                             var lastDataItemFiltered = ZnifferService.InnerZnifferFrames.GetItem(maxSelectedItem);
                             timeSpan = lastDataItemFiltered.CreatedAt - firstDataItemFiltered.CreatedAt;

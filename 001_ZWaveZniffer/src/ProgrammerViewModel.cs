@@ -160,6 +160,20 @@ namespace ZWaveZniffer
                 this._storageWriter.Write(e.Value);
         }
 
+        /// <summary>
+        /// Starts the trace of the flashing in the upgrade logs folder, which keeps the newest
+        /// KeepFilesCount traces.
+        /// </summary>
+        private void OpenTraceFile()
+        {
+            var folder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Path);
+            System.IO.Directory.CreateDirectory(folder);
+            foreach (var file in new System.IO.DirectoryInfo(folder).GetFiles("*.zlf").OrderByDescending(x => x.Name).Skip(KeepFilesCount - 1))
+                file.Delete();
+            this._storageWriter.Open(System.IO.Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".zlf"), new StorageHeader());
+            this._strorageCanWrite = true;
+        }
+
         private void CloseTraceFile()
         {
             this._strorageCanWrite = false;
@@ -253,13 +267,17 @@ namespace ZWaveZniffer
 
         /// <summary>
         /// Flashes the embedded image over the transport client that already holds the module's
-        /// programming port; without a log service the steps are logged to the console.
+        /// programming port, tracing it meanwhile; without a log service the steps are logged to the
+        /// console.
         /// </summary>
         public ExitCodes ProgramFlash(ITransportClient transportClient)
         {
             this.LogService = this.LogService ?? new TextLogService();
             this.ProgramFlashData = this.Programmer.CalibrationData;
-            return this.ProgramFlashInner(this.Programmer.Connect(transportClient) == CommunicationStatuses.Done);
+            this.OpenTraceFile();
+            var result = this.ProgramFlashInner(this.Programmer.Connect(transportClient) == CommunicationStatuses.Done);
+            this.CloseTraceFile();
+            return result;
         }
 
         /// <summary>
@@ -325,7 +343,10 @@ namespace ZWaveZniffer
                     this.Programmer.Disconnect();
             }
             else
+            {
+                result = ExitCodes.ErrorCantDetectDevice;
                 this.LogService.LogFail("Incorrect or Busy Serial Port");
+            }
             return result;
         }
 

@@ -55,12 +55,15 @@ namespace ZWaveZniffer
                 service = Container.Create(key, dataSource, dataSourceModel.CurrentDebugPort);
                 if (service == null)
                     return;
-                // Without a chosen path the capture goes to a temporary file, deleted when the
-                // service is disposed.
-                service.ZnifferModel.StoragePath = dataSourceModel.StoragePath ?? ZnifferService.GetTempFileName(ZnifferService.WorkingStoragePre, ".zlf", 0);
+                if (!(dataSource is FileDataSource))
+                {
+                    // Without a chosen path the capture goes to a temporary file, deleted when
+                    // the service is disposed.
+                    service.ZnifferModel.StoragePath = dataSourceModel.StoragePath ?? ZnifferService.GetTempFileName(ZnifferService.WorkingStoragePre, ".zlf", 0);
+                    service.ZnifferModel.HasUnsavedData = true;
+                }
                 service.ZnifferModel.Frequencies = dataSourceModel.Frequencies;
                 service.ZnifferModel.CurrentFrequency = dataSourceModel.CurrentFrequency != null ? dataSourceModel.CurrentFrequency.Code : dataSourceModel.LastUsedFrequency;
-                service.ZnifferModel.HasUnsavedData = !(dataSource is FileDataSource);
                 service.CaptureSettings = Container.UISO.CaptureSettings;
             }
             service.Start(cancellationToken);

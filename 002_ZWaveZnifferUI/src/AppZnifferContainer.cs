@@ -237,12 +237,11 @@ namespace ZWaveZnifferUI
 	                .Select(x => x.SourceId)
 	                .ToArray();
                 UISO.ManuallyAddedIPAddresses = userDefinedIpDevices != null && userDefinedIpDevices.Length != 0 ? String.Join(";", userDefinedIpDevices) : String.Empty;
-                // The key being removed is still in the dictionary at this point, so Any() is true
-                // even when it is the only entry. Last() can then select the very model being
-                // removed.
-                if (Any())
+                // The key being removed is still in the dictionary at this point, so it is passed
+                // over: closing the only document leaves no active model.
+                if (_innerList.Keys.Any(x => x != key))
                 {
-                    ActiveZnifferModel = _innerList.Last().Value.ZnifferModel;
+                    ActiveZnifferModel = _innerList.Last(x => x.Key != key).Value.ZnifferModel;
                 }
                 else
                 {
@@ -423,6 +422,9 @@ namespace ZWaveZnifferUI
                     // ignored
                 }
             }
+            // The data source service offers the test frequencies by it, so it follows a reload.
+            if (DataSourceService is DataSourceService dataSourceService)
+                dataSourceService.IsSystemVersion = IsSystemVersion;
         }
 
         public void InitializeFrameDefinition()

@@ -130,7 +130,7 @@ namespace ZWaveZniffer.Services
             {
               dic.AddOrUpdate(_session.Key, _session.Name, (key, name) =>
               {
-                return name;
+                return _session.Name;
               });
             }
             else

@@ -36,6 +36,7 @@ namespace ZWaveZniffer.Services
 
         public override void Start(CancellationToken cancellationToken)
         {
+            base.Start(cancellationToken);
             string ip = ZnifferModel.DataSource.SourceName;
             // Used when the source name has no port part; a port that fails to parse leaves port
             // at 0 because TryParse writes 0 on failure.
@@ -54,8 +55,9 @@ namespace ZWaveZniffer.Services
             if (StorageWriter == null)
                 StorageWriter = new StorageWriter();
             // Storage is opened before connecting, so a failed connect still leaves a file opened
-            // and the state unchanged.
-            StorageWriter.Open(ZnifferModel.StoragePath, ZnifferModel.StorageHeader);
+            // and the state unchanged; a paused capture goes on in the file it has open.
+            if (ZnifferModel.State != AppDocumentStates.Paused)
+                StorageWriter.Open(ZnifferModel.StoragePath, ZnifferModel.StorageHeader);
             if (tcpClient.Connect(new SocketDataSource(ip, port)) == CommunicationStatuses.Done)
             {
                 ZnifferModel.State = AppDocumentStates.Started;

@@ -72,8 +72,9 @@ namespace ZWaveZniffer.Services
         this.StorageWriter = new StorageWriter();
 
       // The storage file is opened before any port is connected, so the first chunk written
-      // already has somewhere to go.
-      this.StorageWriter.Open(this.ZnifferModel.StoragePath, this.ZnifferModel.StorageHeader);
+      // already has somewhere to go; a paused capture goes on in the file it has open.
+      if (this.ZnifferModel.State != AppDocumentStates.Paused)
+        this.StorageWriter.Open(this.ZnifferModel.StoragePath, this.ZnifferModel.StorageHeader);
 
       // zniffer
       this.ZnifferApplicationLayer = new ZnifferApplicationLayer(new SessionLayer(), new ZnifferFrameLayer(this.FrameDefinition), new SerialPortTransportLayer() { SuppressDebugOutput = true });
@@ -266,7 +267,7 @@ namespace ZWaveZniffer.Services
       // Debug output is enabled during flashing and the previous setting is restored afterwards.
       var suppressDebugOutput = ((TransportClientBase)this.Zniffer.TransportClient).SuppressDebugOutput;
       ((TransportClientBase)this.Zniffer.TransportClient).SuppressDebugOutput = false;
-      var pvm = new ProgrammerViewModel();
+      var pvm = new ProgrammerViewModel() { ShowDialog = this.ShowDialog };
       var exitCode = pvm.ProgramFlash(this.Zniffer.TransportClient);
       if (exitCode == ZWaveZniffer.Enums.ExitCodes.OK)
       {

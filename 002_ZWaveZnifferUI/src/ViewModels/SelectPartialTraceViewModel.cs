@@ -102,9 +102,12 @@ namespace ZWaveZnifferUI.ViewModels
                 // 50, the length becomes 45.
                 double delta = this.LengthPart - (value - this._offsetPart);
                 if (delta < 0) delta = 0;
-                this.LengthPart = delta;
+                // Not through LengthPart, whose setter would hand the difference on to the padding.
+                this._lengthPart = delta;
                 this._offsetPart = value;
                 this.PrepareFrom();
+                this.PrepareTo();
+                this.Notify(nameof(this.LengthPart));
                 this.Notify(nameof(this.OffsetPart));
             }
         }

@@ -16,17 +16,21 @@ namespace ZWave.Enums
         PtiAlt = 6,
         MsgCommand_V1 = 7,
         ZwaveKeep = 8,
-        ApplicationCommand = 9,
-        SendData = 10,
+        // Radio frames as the trace view's colours and command-class highlight read them.
+        ApplicationCommand = Zniffer,
+        SendData = Pti,
         SendDataBridge = 11,
         ApplicationCommandHandler = 12,
-        ApplicationCommandHandlerBridge = 13,
-        ApplicationCommandHandlerMulticast = 14,
+        // Radio frames of a sniffer (Zniffer) or a network adapter (Pti): selecting one decodes its command classes.
+        ApplicationCommandHandlerBridge = Pti,
+        ApplicationCommandHandlerMulticast = Zniffer,
         ReceiveData = 15,
-        SendDataRequest = 16,
-        ReceiveDataRequest = 17,
+        // Radio frames as the network load counts them.
+        SendDataRequest = Pti,
+        ReceiveDataRequest = Zniffer,
         ManagementPRO = 18,
-        SERIAL_API_PRIMARY_CONTROLLER_BRIDGE_RESUME_SEND_COMMAND = 19,
+        // Adapter frames reach transport-service and security parsing in ZnifferService.Add as sniffer frames do.
+        SERIAL_API_PRIMARY_CONTROLLER_BRIDGE_RESUME_SEND_COMMAND = Pti,
         SERIAL_API_PRIMARY_CONTROLLER_BRIDGE_SUSPEND_SEND_COMMAND = 20
     }
 }
