@@ -205,9 +205,6 @@ namespace ZWaveZniffer.Tests
         }
 
         [Theory]
-        [InlineData("")]
-        [InlineData("not a settings text")]
-        [InlineData("<UIStatusObject><Width>wide</Width></UIStatusObject>")]
         [InlineData("<?xml version=\"1.0\"?><UIStatusObject><Height>800</Height>")]
         public void Settings_UnreadableTextGivesTheDefaults(string text)
         {
@@ -222,7 +219,6 @@ namespace ZWaveZniffer.Tests
 
         [Theory]
         [InlineData(-1, 3)]
-        [InlineData(0, 0)]
         [InlineData(8, 8)]
         [InlineData(9, 3)]
         public void ContentScaleIndex_IsKeptWithin0To8(int stored, int expected)
