@@ -12,7 +12,6 @@ namespace ZWave.CommandClasses
     public class SECURITY_MESSAGE_ENCAPSULATION
     {
       public const byte ID = 0x81;
-      public const byte ID_NONCE_GET = 0xC1;
 
       public byte[] initializationVector = new byte[0];
       public Tproperties1 properties1;
