@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -91,7 +92,11 @@ namespace ZWaveZniffer.Tests
             var trace = (TraceViewModel)model.TraceModel;
             Select(service, 1);
 
+            // The filter button and menu check are bound to IsEnabled: the command must notify them.
+            var enabledNotices = 0;
+            ((INotifyPropertyChanged)trace.FilterObject).PropertyChanged += (s, e) => enabledNotices += e.PropertyName == "IsEnabled" ? 1 : 0;
             Run(trace.FHomeIdCommand, "true");
+            Assert.True(enabledNotices > 0 && trace.FilterObject.IsEnabled);
             Assert.Equal(new[] { 1, 2, 4 }, Lines(service));
             Assert.Equal(3, trace.FilterObject.FilteredCount);
             Run(trace.FHomeIdCommand, "false");

@@ -3,16 +3,20 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using Utils;
+using Utils.UI;
 
 namespace ZWave.ZnifferApplication
 {
     /// <summary>
     /// Filter criteria; a null or empty criterion lets every frame pass. IsMatch tells whether a
-    /// frame passes all of them; IsEnabled says whether the trace applies the filter at all.
+    /// frame passes all of them; IsEnabled says whether the trace applies the filter at all (and
+    /// notifies, as the filter button and menu check are bound to it).
     /// </summary>
-    public class FilterObject
+    public class FilterObject : EntityBase
     {
-        public bool IsEnabled { get; set; }
+        private bool _isEnabled;
+
+        public bool IsEnabled { get { return _isEnabled; } set { _isEnabled = value; Notify("IsEnabled"); } }
         /// <summary>Frames that passed in the last refresh (counted by the caller).</summary>
         [XmlIgnore]
         public int FilteredCount { get; set; }
