@@ -97,10 +97,10 @@ namespace ZWaveZniffer.Tests
         public void OpenAppliesTheSessionNamesOfTheTraceAndListsNoAttachmentAsAFrame()
         {
             var path = Harness.WriteTrace(ThreeFrames.Take(1), null,
-                new SessionAttachment(1, "First"),
-                new FrameCommentAttachment(1, "note"),
+                Attachment(AttachmentTypes.Session, 1, "First"),
+                Attachment(AttachmentTypes.FrameComment, 1, "note"),
                 new NetworkKeysAttachment(new List<byte[]> { new byte[16] }, new List<byte[]>()),
-                new SessionAttachment(1, "Kitchen"));
+                Attachment(AttachmentTypes.Session, 1, "Kitchen"));
 
             var service = Harness.Open(path);
 
@@ -225,7 +225,7 @@ namespace ZWaveZniffer.Tests
         [Fact]
         public void SavingToAnotherExtensionWritesOneHexLinePerStoredChunk()
         {
-            var path = Harness.WriteTrace(ThreeFrames.Take(2), null, new SessionAttachment(1, "Kitchen"));
+            var path = Harness.WriteTrace(ThreeFrames.Take(2), null, Attachment(AttachmentTypes.Session, 1, "Kitchen"));
             var service = Harness.Open(path);
             var saved = Harness.TempFile(".txt");
             Answer(saved);
@@ -315,6 +315,17 @@ namespace ZWaveZniffer.Tests
         }
 
         /// <summary>Writes a trace of the chunks as a capture stores them.</summary>
+        /// <summary>A session name or frame comment as a trace stores it (the program only reads these).</summary>
+        private static StorageAttachment Attachment(AttachmentTypes type, int key, string text)
+        {
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+            writer.Write((byte)type);
+            writer.Write(key);
+            writer.Write(text);
+            return StorageAttachment.CreateAttachment(stream.ToArray());
+        }
+
         private static string Write(string comment, params DataChunk[] chunks)
         {
             var path = Harness.TempFile(".zlf");

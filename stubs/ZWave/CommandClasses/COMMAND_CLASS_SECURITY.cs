@@ -11,10 +11,7 @@ namespace ZWave.CommandClasses
     /// </summary>
     public class SECURITY_MESSAGE_ENCAPSULATION
     {
-      public const byte ID = 0x81;
-
       public byte[] initializationVector = new byte[0];
-      public Tproperties1 properties1;
       public byte[] commandByte = new byte[0];
       public byte receiversNonceIdentifier;
       public byte[] messageAuthenticationCode = new byte[0];
@@ -24,7 +21,6 @@ namespace ZWave.CommandClasses
         public byte sequenceCounter;
         public byte sequenced;
         public byte secondFrame;
-        public byte reserved;
 
         public static implicit operator Tproperties1(byte data)
         {
@@ -32,14 +28,8 @@ namespace ZWave.CommandClasses
           {
             sequenceCounter = (byte)(data & 0x0F),
             sequenced = (byte)((data >> 4) & 0x01),
-            secondFrame = (byte)((data >> 5) & 0x01),
-            reserved = (byte)(data >> 6)
+            secondFrame = (byte)((data >> 5) & 0x01)
           };
-        }
-
-        public static implicit operator byte(Tproperties1 prm)
-        {
-          return (byte)((prm.sequenceCounter & 0x0F) | ((prm.sequenced & 0x01) << 4) | ((prm.secondFrame & 0x01) << 5) | (prm.reserved << 6));
         }
       }
 
@@ -48,7 +38,7 @@ namespace ZWave.CommandClasses
         var ret = new SECURITY_MESSAGE_ENCAPSULATION();
         var reader = new CommandReader(data, 2);
         ret.initializationVector = reader.Bytes(8);
-        ret.properties1 = reader.Byte();
+        reader.Byte(); // properties1, encrypted with the command bytes
         ret.commandByte = reader.Bytes(reader.Left - 9);
         ret.receiversNonceIdentifier = reader.Byte();
         ret.messageAuthenticationCode = reader.Bytes(8);

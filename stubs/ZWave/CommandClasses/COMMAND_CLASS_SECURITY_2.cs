@@ -19,22 +19,14 @@ namespace ZWave.CommandClasses
       public byte sequenceNumber;
       public Tproperties1 properties1;
       public IList<TVG1> vg1 = new List<TVG1>();
-      public byte[] ccmCiphertextObject = new byte[0];
 
       public struct Tproperties1
       {
         public byte extension;
-        public byte encryptedExtension;
-        public byte reserved;
 
         public static implicit operator Tproperties1(byte data)
         {
-          return new Tproperties1
-          {
-            extension = (byte)(data & 0x01),
-            encryptedExtension = (byte)((data >> 1) & 0x01),
-            reserved = (byte)(data >> 2)
-          };
+          return new Tproperties1 { extension = (byte)(data & 0x01) };
         }
       }
 
@@ -90,7 +82,6 @@ namespace ZWave.CommandClasses
         {
           ret.vg1 = ReadExtensions(reader);
         }
-        ret.ccmCiphertextObject = reader.Bytes(reader.Left);
         return ret;
       }
     }

@@ -3,23 +3,16 @@ namespace ZWave.CommandClasses
 {
   public class COMMAND_CLASS_TRANSPORT_SERVICE_V2
   {
-    public const byte ID = 0x55;
-
     /// <summary>
     /// 0x55 0xC0|size1: datagram size (low byte), properties2 (bit 3 header extension, bits 4-7
     /// session id), [extension length, header extension], payload, 2-byte frame check sequence.
     /// </summary>
     public class COMMAND_FIRST_SEGMENT
     {
-      public const byte ID = 0xC0;
-
       public Tproperties1 properties1;
       public byte datagramSize2;
       public Tproperties2 properties2;
-      public byte headerExtensionLength;
-      public byte[] headerExtension = new byte[0];
       public byte[] payload = new byte[0];
-      public byte[] frameCheckSequence = new byte[0];
 
       public struct Tproperties1
       {
@@ -33,13 +26,11 @@ namespace ZWave.CommandClasses
 
       public struct Tproperties2
       {
-        public byte reserved;
         public byte ext;
-        public byte sessionId;
 
         public static implicit operator Tproperties2(byte data)
         {
-          return new Tproperties2 { reserved = (byte)(data & 0x07), ext = (byte)((data >> 3) & 0x01), sessionId = (byte)(data >> 4) };
+          return new Tproperties2 { ext = (byte)((data >> 3) & 0x01) };
         }
       }
 
@@ -52,11 +43,9 @@ namespace ZWave.CommandClasses
         ret.properties2 = reader.Byte();
         if (ret.properties2.ext == 0x01)
         {
-          ret.headerExtensionLength = reader.Byte();
-          ret.headerExtension = reader.Bytes(ret.headerExtensionLength);
+          reader.Bytes(reader.Byte());
         }
         ret.payload = reader.Bytes(reader.Left - 2);
-        ret.frameCheckSequence = reader.Bytes(2);
         return ret;
       }
     }
@@ -68,16 +57,11 @@ namespace ZWave.CommandClasses
     /// </summary>
     public class COMMAND_SUBSEQUENT_SEGMENT
     {
-      public const byte ID = 0xE0;
-
       public Tproperties1 properties1;
       public byte datagramSize2;
       public Tproperties2 properties2;
       public byte datagramOffset2;
-      public byte headerExtensionLength;
-      public byte[] headerExtension = new byte[0];
       public byte[] payload = new byte[0];
-      public byte[] frameCheckSequence = new byte[0];
 
       public struct Tproperties1
       {
@@ -93,11 +77,10 @@ namespace ZWave.CommandClasses
       {
         public byte datagramOffset1;
         public byte ext;
-        public byte sessionId;
 
         public static implicit operator Tproperties2(byte data)
         {
-          return new Tproperties2 { datagramOffset1 = (byte)(data & 0x07), ext = (byte)((data >> 3) & 0x01), sessionId = (byte)(data >> 4) };
+          return new Tproperties2 { datagramOffset1 = (byte)(data & 0x07), ext = (byte)((data >> 3) & 0x01) };
         }
       }
 
@@ -111,11 +94,9 @@ namespace ZWave.CommandClasses
         ret.datagramOffset2 = reader.Byte();
         if (ret.properties2.ext == 0x01)
         {
-          ret.headerExtensionLength = reader.Byte();
-          ret.headerExtension = reader.Bytes(ret.headerExtensionLength);
+          reader.Bytes(reader.Byte());
         }
         ret.payload = reader.Bytes(reader.Left - 2);
-        ret.frameCheckSequence = reader.Bytes(2);
         return ret;
       }
     }

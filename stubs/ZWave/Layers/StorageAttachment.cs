@@ -130,13 +130,6 @@ namespace ZWave.Layers
         {
         }
 
-        public SessionAttachment(int key, string name)
-            : this()
-        {
-            this.Key = key;
-            this.Name = name;
-        }
-
         public int Key { get; private set; }
         public string Name { get; private set; }
 
@@ -159,13 +152,6 @@ namespace ZWave.Layers
         public FrameCommentAttachment()
             : base(AttachmentTypes.FrameComment)
         {
-        }
-
-        public FrameCommentAttachment(int lineNo, string comment)
-            : this()
-        {
-            this.LineNo = lineNo;
-            this.Comment = comment;
         }
 
         public int LineNo { get; private set; }

@@ -9,14 +9,8 @@ namespace ZWave.ProgrammerApplication
   {
     public ProgrammerApplicationLayer(SessionLayer sessionLayer, ProgrammerFrameLayer frameLayer, SerialPortTransportLayer transportLayer)
     {
-      this.SessionLayer = sessionLayer;
-      this.FrameLayer = frameLayer;
       this.TransportLayer = transportLayer;
     }
-
-    public SessionLayer SessionLayer { get; private set; }
-
-    public ProgrammerFrameLayer FrameLayer { get; private set; }
 
     public SerialPortTransportLayer TransportLayer { get; private set; }
 

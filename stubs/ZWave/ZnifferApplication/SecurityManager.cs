@@ -179,7 +179,7 @@ namespace ZWave.ZnifferApplication
       if (payload == null || payload.Length < 20 || di.HomeId == null || di.HomeId.Length < 4)
         return false;
       COMMAND_CLASS_SECURITY.SECURITY_MESSAGE_ENCAPSULATION cmd = payload;
-      byte[] encrypted = new[] { (byte)cmd.properties1 }.Concat(cmd.commandByte).ToArray();
+      byte[] encrypted = new[] { payload[10] }.Concat(cmd.commandByte).ToArray();
 
       List<byte[]> keys;
       List<byte[]> receiverNonces;

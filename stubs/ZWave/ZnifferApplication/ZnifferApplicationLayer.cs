@@ -25,19 +25,12 @@ namespace ZWave.ZnifferApplication
     public Zniffer CreateZniffer()
     {
       var sessionId = this.SessionLayer.NextSessionId();
-      return new Zniffer(this.TransportLayer.CreateClient(sessionId, ApiTypes.Zniffer), this.FrameLayer.CreateClient(), new ZnifferSessionClient(sessionId));
+      return new Zniffer(this.TransportLayer.CreateClient(sessionId, ApiTypes.Zniffer), this.FrameLayer.CreateClient(), new ZnifferSessionClient());
     }
   }
 
   public class ZnifferSessionClient
   {
-    public ZnifferSessionClient(ushort sessionId)
-    {
-      this.SessionId = sessionId;
-    }
-
-    public ushort SessionId { get; private set; }
-
     public List<TransportServiceManager> SubstituteManagers { get; } = new List<TransportServiceManager>();
 
     public void AddSubstituteManager(TransportServiceManager manager)

@@ -12,7 +12,6 @@ namespace Utils.UI.Enums
     public enum LogIndents
     {
         None = 0,
-        Level1 = 1,
         Level2 = 2
     }
 }

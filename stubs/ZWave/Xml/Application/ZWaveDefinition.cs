@@ -48,7 +48,7 @@ namespace ZWave.Xml.Application
         /// </summary>
         public bool ParseApplicationObject(byte[] payload, out CommandClassValue[] result)
         {
-            var value = new CommandClassValue { Data = payload };
+            var value = new CommandClassValue();
             result = new[] { value };
             if (payload == null || payload.Length == 0)
             {
@@ -112,7 +112,6 @@ namespace ZWave.Xml.Application
     {
         public CommandClass CommandClass { get; set; }
         public Command Command { get; set; }
-        public byte[] Data { get; set; }
         public List<ParamValue> ParamValues { get; } = new List<ParamValue>();
 
         public override string ToString()

@@ -14,19 +14,11 @@ namespace ZWave.ZnifferApplication
     {
         public DataFrame(ushort sessionId, DataFrameTypes dataFrameType, bool isHandled, bool isOutcome, DateTime systemTimeStamp)
         {
-            SessionId = sessionId;
             DataFrameType = dataFrameType;
-            IsHandled = isHandled;
-            IsOutcome = isOutcome;
-            SystemTimeStamp = systemTimeStamp;
             DataItem = new DataItem { CreatedAt = systemTimeStamp };
         }
 
-        public ushort SessionId { get; private set; }
         public DataFrameTypes DataFrameType { get; set; }
-        public bool IsHandled { get; private set; }
-        public bool IsOutcome { get; private set; }
-        public DateTime SystemTimeStamp { get; private set; }
         public DataItem DataItem { get; private set; }
 
         public ApiTypes ApiType
