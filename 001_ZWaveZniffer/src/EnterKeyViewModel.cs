@@ -1,5 +1,5 @@
 using System;
-using System.Globalization;
+using Utils;
 using Utils.UI;
 using ZWaveZniffer.Interfaces;
 
@@ -61,16 +61,14 @@ namespace ZWaveZniffer
 
         private static byte[] ParseHex(string text)
         {
-            var hex = (text ?? string.Empty).Replace(" ", "").Replace("-", "");
-            if (hex.Length == 0 || hex.Length % 2 != 0)
-                return null;
-            var result = new byte[hex.Length / 2];
-            for (int i = 0; i < result.Length; i++)
+            try
             {
-                if (!byte.TryParse(hex.Substring(i * 2, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out result[i]))
-                    return null;
+                return (text ?? string.Empty).GetBytes();
             }
-            return result;
+            catch (FormatException)
+            {
+                return null;
+            }
         }
     }
 }

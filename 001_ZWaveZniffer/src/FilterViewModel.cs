@@ -118,18 +118,14 @@ namespace ZWaveZniffer
 
         private static ByteIndex[] ParseHex(string text)
         {
-            var hex = text.Replace(" ", "");
-            if (hex.Length == 0 || hex.Length % 2 != 0)
-                return null;
-            var result = new ByteIndex[hex.Length / 2];
-            for (int i = 0; i < result.Length; i++)
+            try
             {
-                byte value;
-                if (!byte.TryParse(hex.Substring(i * 2, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value))
-                    return null;
-                result[i] = new ByteIndex(value);
+                return text.GetBytes().Select(x => new ByteIndex(x)).ToArray();
             }
-            return result;
+            catch (FormatException)
+            {
+                return null;
+            }
         }
 
         private static ByteIndex[] ParseNames(string text, ZWaveDefinition zWaveDefinition)
