@@ -8,8 +8,8 @@ namespace ZWave.Xml.Application
 {
     /// <summary>
     /// Schema: &lt;ZWave&gt; with &lt;CommandClass Key Name&gt; elements holding &lt;Command Key Name&gt;,
-    /// each with &lt;Param Name Size Format/&gt; fields in payload order (Size "*" takes what the fields
-    /// after it leave; a Command's Mask picks the bits of the command byte that name it).
+    /// each with &lt;Param&gt; fields in payload order, read as FrameDefinition.xml's header fields
+    /// (Header.Parse); a Command's Mask picks the bits of the command byte that name it.
     /// Numbers may be decimal or 0x-hex.
     /// </summary>
     public class ZWaveDefinition
@@ -27,13 +27,7 @@ namespace ZWave.Xml.Application
                     var command = new Command { KeyId = (byte)FrameDefinition.Num(c, "Key"), Mask = (byte)FrameDefinition.Num(c, "Mask", 0xFF), Name = (string)c.Attribute("Name") };
                     foreach (var p in c.Elements("Param"))
                     {
-                        var size = (string)p.Attribute("Size");
-                        command.Param.Add(new Param
-                        {
-                            Name = (string)p.Attribute("Name"),
-                            Size = size == "*" ? -1 : (int)FrameDefinition.Num(p, "Size", 1),
-                            Format = (string)p.Attribute("Format")
-                        });
+                        command.Param.Add(HeaderParam.FromXml(p));
                     }
                     commandClass.Command.Add(command);
                 }
@@ -64,21 +58,7 @@ namespace ZWave.Xml.Application
             {
                 return false;
             }
-            var index = 2;
-            var parameters = value.Command.Param;
-            for (int i = 0; i < parameters.Count; i++)
-            {
-                var p = parameters[i];
-                var size = p.Size < 0 ? payload.Length - index - parameters.Skip(i + 1).Sum(x => x.Size) : System.Math.Min(p.Size, payload.Length - index);
-                if (size < 0)
-                {
-                    break;
-                }
-                var pv = new ParamValue(p.Name, p.Format, payload.Skip(index).Take(size).ToArray());
-                pv.TextValue = pv.FormatText();
-                value.ParamValues.Add(pv);
-                index += size;
-            }
+            value.ParamValues.AddRange(Header.Parse(value.Command.Param, payload, 2));
             return true;
         }
     }
@@ -96,15 +76,7 @@ namespace ZWave.Xml.Application
         /// <summary>Bits of the command byte that name the command (the others carry a parameter).</summary>
         public byte Mask { get; set; }
         public string Name { get; set; }
-        public List<Param> Param { get; } = new List<Param>();
-    }
-
-    public class Param
-    {
-        public string Name { get; set; }
-        /// <summary>Bytes; -1 takes what the parameters after it leave.</summary>
-        public int Size { get; set; }
-        public string Format { get; set; }
+        public List<HeaderParam> Param { get; } = new List<HeaderParam>();
     }
 
     /// <summary>A decoded payload: its command class and command (null when undefined) and parameters.</summary>

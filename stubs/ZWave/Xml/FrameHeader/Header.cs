@@ -46,18 +46,22 @@ namespace ZWave.Xml.FrameHeader
             return Match.All(m => data.Length > m.Offset && (data[m.Offset] & m.Mask) == m.Value);
         }
 
-        /// <summary>
-        /// Splits the frame into its fields. A "*" field takes what the fixed fields after it leave;
-        /// a SizeRef field takes as many bytes as an earlier field's value. A short frame gives
-        /// shorter or missing fields.
-        /// </summary>
         public List<ParamValue> Parse(byte[] data)
         {
+            return Parse(Param, data, 0);
+        }
+
+        /// <summary>
+        /// Splits data from index on into the fields (of a frame header or a command). A "*" field
+        /// takes what the fixed fields after it leave; a SizeRef field takes as many bytes as an
+        /// earlier field's value. Short data gives shorter or empty fields.
+        /// </summary>
+        public static List<ParamValue> Parse(List<HeaderParam> parameters, byte[] data, int index)
+        {
             var result = new List<ParamValue>();
-            var index = 0;
-            for (int i = 0; i < Param.Count && index <= data.Length; i++)
+            for (int i = 0; i < parameters.Count && index <= data.Length; i++)
             {
-                var p = Param[i];
+                var p = parameters[i];
                 var size = p.Size;
                 if (p.SizeRef != null)
                 {
@@ -65,7 +69,7 @@ namespace ZWave.Xml.FrameHeader
                 }
                 else if (p.IsRest)
                 {
-                    size = data.Length - index - Param.Skip(i + 1).Sum(x => x.Size);
+                    size = data.Length - index - parameters.Skip(i + 1).Sum(x => x.Size);
                 }
                 size = Math.Max(0, Math.Min(size, data.Length - index));
                 var value = new byte[size];
