@@ -1,9 +1,8 @@
 // Stand-in for the outside Utils library: UDP discovery of network sniffer adapters. It asks only the address in
-// the environment setting ZNIFFER_DISCOVERY_ADDRESS ("host" or "host:port"); with no setting it asks nobody.
+// the environment setting ZNIFFER_DISCOVERY_ADDRESS ("IPv4" or "IPv4:port"); with no setting it asks nobody.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -18,7 +17,7 @@ namespace Utils
         private const int TimeoutMs = 1000;
 
         /// <summary>
-        /// Sends one request datagram to the configured address (never a broadcast) and waits up to a second for the
+        /// Sends one request datagram to the configured address and waits up to a second for the
         /// answer. The answering address is the device's; the reply's first text line is its serial number.
         /// </summary>
         public IEnumerable<UdpJLinkDevice> DiscoverTcpDevices()
@@ -30,7 +29,6 @@ namespace Utils
 
             using (var client = new UdpClient(AddressFamily.InterNetwork))
             {
-                client.EnableBroadcast = false;
                 var request = Encoding.ASCII.GetBytes(Request);
                 client.Send(request, request.Length, target);
                 var deadline = DateTime.UtcNow.AddMilliseconds(TimeoutMs);
@@ -60,33 +58,14 @@ namespace Utils
             return result;
         }
 
-        /// <summary>The end point of "host" or "host:port", or null when the setting is empty or the host is unknown.</summary>
+        /// <summary>The end point of "IPv4" or "IPv4:port", or null when the setting is empty or not of that form.</summary>
         private static IPEndPoint GetTarget(string setting)
         {
-            if (string.IsNullOrWhiteSpace(setting))
-                return null;
-            var host = setting.Trim();
-            int port = DefaultPort;
-            int colon = host.LastIndexOf(':');
-            if (colon > 0)
-            {
-                if (!int.TryParse(host.Substring(colon + 1), NumberStyles.None, CultureInfo.InvariantCulture, out port) || port < 1 || port > 65535)
-                    return null;
-                host = host.Substring(0, colon);
-            }
+            var parts = (setting ?? string.Empty).Trim().Split(':');
             IPAddress address;
-            if (!Tools.TryParseIPv4(host, out address))
-            {
-                try
-                {
-                    address = Dns.GetHostAddresses(host).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
-                }
-                catch (SocketException)
-                {
-                    address = null;
-                }
-            }
-            if (address == null || address.Equals(IPAddress.Broadcast) || address.Equals(IPAddress.Any))
+            int port = DefaultPort;
+            if (parts.Length > 2 || !Tools.TryParseIPv4(parts[0], out address)
+                || (parts.Length == 2 && (!int.TryParse(parts[1], NumberStyles.None, CultureInfo.InvariantCulture, out port) || port < 1 || port > 65535)))
                 return null;
             return new IPEndPoint(address, port);
         }
