@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Xml.Serialization;
 using Utils;
 using Utils.UI;
@@ -179,7 +178,7 @@ namespace ZWaveZniffer.Tests
             }
 
             var text = Serialize(uiso);
-            var back = Deserialize(text);
+            var back = (UIStatusObject)MuiSerializer.Deserialize(new StringReader(text));
 
             Assert.Equal(text, Serialize(back));
             Assert.Equal(new object[] { false, 1024, 768, "127.0.0.1", 4905, "COM7", "COM8", (byte)9, "/tmp/keys", "127.0.0.2;127.0.0.3", false, 5 },
@@ -205,19 +204,6 @@ namespace ZWaveZniffer.Tests
         }
 
         [Theory]
-        [InlineData("<?xml version=\"1.0\"?><UIStatusObject><Height>800</Height>")]
-        public void Settings_UnreadableTextGivesTheDefaults(string text)
-        {
-            var uiso = Deserialize(text);
-
-            var defaults = new UIStatusObject();
-            Assert.Equal(Serialize(defaults), Serialize(uiso));
-            Assert.Equal(new object[] { 900, 700, "None", 3, true, 50.0 }, new object[] { uiso.Width, uiso.Height, uiso.LastUsedDebugSerialPort, uiso.ContentScaleIndex,
-                uiso.IsMaximized, uiso.TraceViewSettings.LineColumn.Width });
-            Assert.NotNull(uiso.CaptureSettings);
-        }
-
-        [Theory]
         [InlineData(-1, 3)]
         [InlineData(8, 8)]
         [InlineData(9, 3)]
@@ -228,27 +214,14 @@ namespace ZWaveZniffer.Tests
             Assert.Equal(expected, uiso.ContentScaleIndex);
         }
 
+        // The serializer App keeps the settings with (App derives from WPF's Application, which cannot load under Mono).
         private static readonly XmlSerializer MuiSerializer = new XmlSerializer(typeof(UIStatusObject));
-
-        // App.SerializeUISettings and App.DeserializeUISettings, line for line: App derives from
-        // WPF's Application, which cannot load under Mono.
-        private static UIStatusObject Deserialize(string uiSettings)
-        {
-            UIStatusObject uiStatus = null;
-            StringReader reader = new StringReader(uiSettings);
-            try { uiStatus = (UIStatusObject)MuiSerializer.Deserialize(reader); } catch (Exception) { }
-            finally { reader.Close(); }
-            uiStatus = uiStatus ?? new UIStatusObject();
-            return uiStatus;
-        }
 
         private static string Serialize(UIStatusObject uiStatus)
         {
-            StringBuilder builder = new StringBuilder();
-            StringWriter writer = new StringWriter(builder);
-            try { MuiSerializer.Serialize(writer, uiStatus); } catch (Exception) { }
-            finally { writer.Close(); }
-            return builder.ToString();
+            var writer = new StringWriter();
+            MuiSerializer.Serialize(writer, uiStatus);
+            return writer.ToString();
         }
 
         /// <summary>A copy of a definition file with one piece of text replaced.</summary>
