@@ -1,4 +1,5 @@
 // Stand-in for the outside ZWave library: the data sources (trace file, serial port, programmer port, TCP sockets).
+// SerialPortDataSource.GetAutoProgType is a plain stand-in: it reads a port's USB device ids on Windows, here it answers None.
 using Utils;
 
 namespace ZWave.Layers
