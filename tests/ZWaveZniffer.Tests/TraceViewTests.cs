@@ -283,6 +283,13 @@ namespace ZWaveZniffer.Tests
             var load = (NetworkLoadModel)model.NetworkLoadModel;
             Assert.Equal(new[] { "40:2", "41:1", "41:0" }, load.NetworkLoadFrames.Select(x => x.Value + ":" + x.Delta));
 
+            // The tab runs its own trace-view commands: a row selected in it is highlighted there alone.
+            Run(tab.OnSelectedItemsChangedCommand, new[] { tab.ZnifferFrames[40] });
+            Assert.Equal("Ln " + service.InnerZnifferFrames.GetItem(tab.ZnifferFrames[40]).LineNo, model.ApplicationSO.SelectedInfo);
+            Run(tab.HSrcCommand);
+            Assert.True(tab.HighlightModel.HasSourceId && tab.HighlightModel.SourceId == 3);
+            Assert.False(model.TraceModel.HighlightModel.HasSourceId);
+
             Run(((TraceViewModel)model.TraceModel).AutoSizeCommand);
             Assert.True(model.TraceModel.IsAutoSizeColumns && tab.IsAutoSizeColumns);
 

@@ -101,24 +101,38 @@ namespace ZWaveZnifferUI.Models
             this.TabCloseCommand = new TabCloseCommand(znifferService);
             this.ToggleFilterCommand = new ToggleFilterCommand(znifferService);
 
-            (this.TraceModel as TraceViewModel).AutoSizeCommand = new AutoSizeCommand(znifferService);
-            (this.TraceModel as TraceViewModel).ColumnFilterCommand = new ColumnFilterCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).ColumnFilterClearCommand = new ColumnFilterClearCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).HSrcCommand = new HSrcCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).HDestCommand = new HDestCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).HSrcDestCommand = new HSrcDestCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).HCmdClassCommand = new HCmdClassCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).HCmdCommand = new HCmdCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).HSpanThreadCommand = new HSpanThreadCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).HClearCommand = new HClearCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).FNodeIdCommand = new FNodeIdCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).FNodeIdClearCommand = new FNodeIdClearCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).FHomeIdCommand = new FHomeIdCommand(znifferService, this.TraceModel);
-            (this.TraceModel as TraceViewModel).FHomeIdClearCommand = new FHomeIdClearCommand(znifferService, this.TraceModel);
+            this.InitializeTraceCommands(znifferService, this.TraceModel);
+            // A tab added by TabAddCommand gets the same commands as the document's own view.
+            this.TraceViewModels.CollectionChanged += (sender, e) =>
+            {
+                foreach (ITraceModel added in e.NewItems ?? new ITraceModel[0])
+                    this.InitializeTraceCommands(znifferService, added);
+            };
+        }
 
-            (this.TraceModel as TraceViewModel).OnSelectedItemsChangedCommand = new OnSelectedItemsChangedCommand(znifferService, this.TraceModel);
-            (this.TraceModel.FilterModel as FilterViewModel).OkCommand = new ColumnFilterOkCommand(znifferService, this.TraceModel);
-            (this.TraceModel.FindFilterModel as FilterViewModel).OkCommand = new FindNextCommand(znifferService, this.TraceModel);
+        /// <summary>
+        /// The commands a trace view's grid, context menu and filter/find popups run, on that view.
+        /// </summary>
+        public void InitializeTraceCommands(IZnifferService znifferService, ITraceModel traceModel)
+        {
+            (traceModel as TraceViewModel).AutoSizeCommand = new AutoSizeCommand(znifferService);
+            (traceModel as TraceViewModel).ColumnFilterCommand = new ColumnFilterCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).ColumnFilterClearCommand = new ColumnFilterClearCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).HSrcCommand = new HSrcCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).HDestCommand = new HDestCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).HSrcDestCommand = new HSrcDestCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).HCmdClassCommand = new HCmdClassCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).HCmdCommand = new HCmdCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).HSpanThreadCommand = new HSpanThreadCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).HClearCommand = new HClearCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).FNodeIdCommand = new FNodeIdCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).FNodeIdClearCommand = new FNodeIdClearCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).FHomeIdCommand = new FHomeIdCommand(znifferService, traceModel);
+            (traceModel as TraceViewModel).FHomeIdClearCommand = new FHomeIdClearCommand(znifferService, traceModel);
+
+            (traceModel as TraceViewModel).OnSelectedItemsChangedCommand = new OnSelectedItemsChangedCommand(znifferService, traceModel);
+            (traceModel.FilterModel as FilterViewModel).OkCommand = new ColumnFilterOkCommand(znifferService, traceModel);
+            (traceModel.FindFilterModel as FilterViewModel).OkCommand = new FindNextCommand(znifferService, traceModel);
         }
 
         #endregion
