@@ -12,6 +12,7 @@ using System.Windows.Media;
 using Utils;
 using ZWave;
 using ZWave.Enums;
+using ZWave.Xml.Application;
 using ZWave.ZnifferApplication;
 using ZWaveZniffer;
 using ZWaveZniffer.Colors;
@@ -778,5 +779,79 @@ public class SpeedCellConverter : CellConverter, IValueConverter
     protected override Freezable CreateInstanceCore()
     {
         return new SpeedCellConverter();
+    }
+}
+
+/// <summary>
+///     The text of the trace column named by the parameter for the frame an IntRef points at. The
+///     radio columns are left empty for other API types; Application names the command classes of
+///     the last payload as the frame details decode them, from the definitions.
+/// </summary>
+public class TextCellConverter : CellConverter, IValueConverter
+{
+    public static readonly DependencyProperty ZWaveDefinitionProperty =
+        DependencyProperty.Register("ZWaveDefinition", typeof(ZWaveDefinition), typeof(TextCellConverter));
+
+    public ZWaveDefinition ZWaveDefinition
+    {
+        get => (ZWaveDefinition)GetValue(ZWaveDefinitionProperty);
+        set => SetValue(ZWaveDefinitionProperty, value);
+    }
+
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        if (value is not IntRef refValue) return null;
+        var item = InnerZnifferFrames?.GetItem(refValue);
+        if (item == null) return null;
+        switch (parameter as string)
+        {
+            case "Line":
+                return item.LineNo.ToString();
+            case "Date":
+                return item.CreatedAt.ToString("d", culture);
+            case "Time":
+                return item.CreatedAt.ToString("HH:mm:ss.fff", culture);
+            case "Delta":
+                var previous = InnerZnifferFrames.GetItem(new IntRef(refValue.Value - 1));
+                return previous == null ? null : ((long)(item.CreatedAt - previous.CreatedAt).TotalMilliseconds).ToString();
+            case "HexData":
+                return item.DataBuffer?.GetHex();
+        }
+
+        if (item.ApiType != ApiTypes.ApplicationCommand && item.ApiType != ApiTypes.SendData &&
+            item.ApiType != ApiTypes.SendDataBridge)
+            return null;
+        switch (parameter as string)
+        {
+            case "RSSI":
+                return item.Rssi.ToString();
+            case "Ch":
+                return item.Channel.ToString();
+            case "Src":
+                return item.Source.ToString();
+            case "Dst":
+                return item.Destinations == null ? null : string.Join(", ", item.Destinations);
+            case "Home":
+                return item.HomeId?.GetHex();
+            case "Data":
+                return HeaderStore.Headers.TryGetValue(item.HeaderType, out var header) ? header.Name : null;
+            case "Application":
+                if (item.LastPayload == null || ZWaveDefinition == null) return null;
+                ZWaveDefinition.ParseApplicationObject(item.LastPayload, out var commandClasses);
+                return string.Join(", ", commandClasses.Select(x => x.ToString()));
+        }
+
+        return null;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        throw new NotImplementedException();
+    }
+
+    /// <inheritdoc />
+    protected override Freezable CreateInstanceCore()
+    {
+        return new TextCellConverter();
     }
 }

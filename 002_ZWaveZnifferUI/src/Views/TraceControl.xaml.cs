@@ -290,6 +290,13 @@ namespace ZWaveZnifferUI.Views
                     AutoSizeColumns();
                     break;
                 }
+                case "HighlightModel":
+                {
+                    // Rows are styled once; a changed highlight (raised from any thread) restyles
+                    // the shown rows.
+                    Dispatcher.BeginInvoke((Action)(() => DataGrid1.Items.Refresh()));
+                    break;
+                }
             }
         }
 
