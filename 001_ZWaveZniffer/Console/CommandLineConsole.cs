@@ -58,8 +58,9 @@ public class CommandLineConsole
             case ConsoleCommands.Source:
                 ZnifferService.ZnifferModel.DataSource = new SerialPortDataSource(commandValue, BaudRates.BaudRate115200);
                 ZnifferService.ZnifferModel.StoragePath = ZnifferService.GetTempFileName(ZnifferService.WorkingStoragePre, ".zlf", 0);
-                ZnifferService.ZnifferModel.TraceModel.ZnifferFrames.CollectionChanged += ZnifferFrames_CollectionChanged;
+                // Start replaces the trace's frame collection, so the printer subscribes after it.
                 ZnifferService.Start(CancellationToken.None);
+                ZnifferService.ZnifferModel.TraceModel.ZnifferFrames.CollectionChanged += ZnifferFrames_CollectionChanged;
                 // Blocks until a line is read, which keeps the process printing frames.
                 Console.ReadLine();
                 ZnifferService.Stop();

@@ -38,7 +38,6 @@ namespace ZWaveZniffer
                 // sees no options.
                 if (new[] {"/?", "-h", "--help"}.Contains(arg))
                 {
-                    ShowUsage();
                     result.Clear();
                     break;
                 }
@@ -64,7 +63,6 @@ namespace ZWaveZniffer
                     }
                     else
                     {
-                        ShowUsage();
                         result.Clear();
                         break;
                     }
@@ -118,7 +116,7 @@ namespace ZWaveZniffer
             }
             else
             {
-                // No options at all also counts as a request for usage.
+                // No options at all, help or an unknown option: usage is shown here, once.
                 ShowUsage();
             }
 

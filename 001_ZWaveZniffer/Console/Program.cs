@@ -38,6 +38,8 @@ namespace ZWaveZniffer
 
             CommandLineValidationHelper.FrameDefinition = container.FrameDefinition;
             new CommandLineConsole(service).ProcessCommandLine(args);
+            // Removes the capture's temporary files.
+            service.Dispose();
         }
     }
 }

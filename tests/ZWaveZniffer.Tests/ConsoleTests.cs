@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace ZWaveZniffer.Tests
@@ -31,7 +32,8 @@ namespace ZWaveZniffer.Tests
         [InlineData("-s NO_SUCH_PORT", "IncorrectSerialPort")]
         public void OptionsThatStartNothingPrintTheirMessage(string args, string expected)
         {
-            Assert.Contains(expected, RunConsole(args.Split(' ')));
+            // Printed once.
+            Assert.Single(RunConsole(args.Split(' ')).Split(new[] { expected }, StringSplitOptions.None).Skip(1));
         }
 
         [Theory]

@@ -291,9 +291,10 @@ namespace ZWaveZniffer.Services
     {
       if (disposing)
       {
-        this.Zniffer.Dispose();
-        this.TextDevice.Dispose();
-        this.StorageWriter.Dispose();
+        // A service that never started (console -h, -v) has none of these.
+        this.Zniffer?.Dispose();
+        this.TextDevice?.Dispose();
+        this.StorageWriter?.Dispose();
       }
       base.Dispose(disposing);
     }

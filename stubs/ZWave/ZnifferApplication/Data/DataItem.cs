@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Utils;
 using ZWave.Enums;
 using ZWave.Xml.FrameHeader;
 using ZWave.ZnifferApplication.Enums;
@@ -137,6 +138,12 @@ namespace ZWave.ZnifferApplication
         }
 
         #endregion
+
+        /// <summary>One line: time, RSSI, home id, source -> destination, the frame's bytes in hex.</summary>
+        public override string ToString()
+        {
+            return string.Format("{0:HH:mm:ss.fff} RSSI {1} {2} {3} -> {4} {5}", CreatedAt, Rssi, (HomeId ?? new byte[0]).GetHex(), Source, Destination, (_data ?? new byte[0]).GetHex(true));
+        }
 
         private void ParseHeader()
         {
