@@ -74,6 +74,8 @@ namespace ZWaveZniffer
         /// </summary>
         public void FillTo(FilterObject filterObject, ZWaveDefinition zWaveDefinition)
         {
+            // Home ids typed in are the ones to show; unchanged ones keep their show or hide.
+            filterObject.IsDisplayHomeId = filterObject.IsDisplayHomeId || HomeId != FormatPatterns(filterObject.FilterHomeId, "");
             filterObject.FilterData = NullIfEmpty(HeaderFilters.Where(x => x.IsSelected).Select(x => x.Item.Key).ToArray());
             filterObject.FilterSpeed = NullIfEmpty(SpeedFilters.Where(x => x.IsSelected).Select(x => x.Item.Speed).ToArray());
             filterObject.FilterSource = NullIfEmpty(ParseNodes(Source));

@@ -123,6 +123,7 @@ namespace ZWaveZniffer.Tests
             Assert.Equal("Src", filter.Name);
             Assert.NotEmpty(filter.HeaderFilters);
             filter.Source = "3, 5";
+            filter.HomeId = HomeB.ToString("X8");
             filter.Payload = "COMMAND_CLASS_SWITCH_BINARY.SWITCH_BINARY_SET";
             Run(filter.OkCommand);
             Assert.False(filter.IsPopupOpen);
@@ -139,7 +140,7 @@ namespace ZWaveZniffer.Tests
             Assert.Equal(new[] { 1, 2, 3, 4 }, Lines(service));
             trace.FilterObject.IsEnabled = true;
             Run(model.ToggleFilterCommand);
-            Assert.Equal(new[] { 2, 3 }, Lines(service));
+            Assert.Equal(new[] { 3 }, Lines(service));
             Run(model.DropFilterCommand);
             Assert.Equal(new[] { 1, 2, 3, 4 }, Lines(service));
             Assert.False(model.DropFilterCommand.CanExecute(null));
