@@ -9,7 +9,8 @@ namespace ZWaveZniffer
     {
         public DropFilterCommand(IZnifferService znifferService) : base(znifferService)
         {
-            SetCanExecute(param => ZnifferModel.TraceModel.FilterObject.HasFilter);
+            // Also while the view is still filtered after its last criterion was cleared.
+            SetCanExecute(param => ZnifferModel.TraceModel.FilterObject.HasFilter || ZnifferModel.TraceModel.FilterObject.IsEnabled);
         }
 
         protected override void ExecuteInner(object parameter, CancellationToken cancellationToken)

@@ -141,6 +141,10 @@ namespace ZWaveZniffer.Tests
             trace.FilterObject.IsEnabled = true;
             Run(model.ToggleFilterCommand);
             Assert.Equal(new[] { 3 }, Lines(service));
+            // Clearing the last criteria leaves the view filtered: Drop still unfilters it.
+            Run(trace.ColumnFilterClearCommand, "Src");
+            Run(trace.ColumnFilterClearCommand, "Home");
+            Assert.True(model.DropFilterCommand.CanExecute(null));
             Run(model.DropFilterCommand);
             Assert.Equal(new[] { 1, 2, 3, 4 }, Lines(service));
             Assert.False(model.DropFilterCommand.CanExecute(null));
