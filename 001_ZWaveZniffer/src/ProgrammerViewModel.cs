@@ -287,6 +287,12 @@ namespace ZWaveZniffer
         /// </summary>
         private ExitCodes ProgramFlashInner(bool isConnected)
         {
+            // Without the firmware resource the image is blank: nothing to flash, the chip is left alone.
+            if (this.ProgramFlashData.All(x => x == Constants.BLANK_VALUE))
+            {
+                this.LogService.LogFail("No firmware image to flash");
+                return ExitCodes.ErrorCrcInvalid;
+            }
             var dat = new byte[S128Kb];
             Array.Copy(this.ProgramFlashData, 0, dat, 0, this.ProgramFlashData.Length > S128Kb ? S128Kb : this.ProgramFlashData.Length);
             // AddCrc32AtEnd returning false aborts before any connection, so a bad CRC never

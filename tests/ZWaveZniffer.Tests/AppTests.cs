@@ -111,6 +111,7 @@ namespace ZWaveZniffer.Tests
         [InlineData("good", true, ExitCodes.OK, "Completed successfully")]
         [InlineData("wrong crc", true, ExitCodes.ErrorCrcInvalid, "CRC value in hex file is not valid")]
         [InlineData("good", false, ExitCodes.ErrorCantDetectDevice, "Incorrect or Busy Serial Port")]
+        [InlineData("none", true, ExitCodes.ErrorCrcInvalid, "No firmware image to flash")]
         public void ProgramFlash_ReportsItsExitCode_AndLeavesATraceOfTheFlashing(string image, bool isPortOpen, ExitCodes expected, string logged)
         {
             var appData = Harness.TempFile("");
@@ -126,13 +127,15 @@ namespace ZWaveZniffer.Tests
 
                 var log = new StringWriter();
                 var programmer = new ProgrammerViewModel { LogService = new TextLogService(log), ShowDialog = Harness.ShowDialog };
-                var firmware = HexFileHelper.ReadIntelHexData(":0400000001020304F2\n:00000001FF", Constants.BLANK_VALUE);
+                // "none": what the program reads when the firmware resource is not shipped.
+                var firmware = HexFileHelper.ReadIntelHexData(image == "none" ? "" : ":0400000001020304F2\n:00000001FF", Constants.BLANK_VALUE);
                 programmer.Programmer.CalibrationData = HexFileHelper.GetBytes(firmware, 131072, Constants.BLANK_VALUE, true);
                 if (image == "wrong crc")
                     Array.Copy(new byte[] { 0x12, 0x34, 0x56, 0x78 }, 0, programmer.Programmer.CalibrationData, 131068, 4);
 
                 Assert.Equal(expected, programmer.ProgramFlash(new PortClient(isPortOpen)));
                 Assert.Contains(logged, log.ToString());
+                Assert.Equal(expected == ExitCodes.OK, log.ToString().Contains("Erase Chip"));
 
                 var traces = Directory.GetFiles(folder, "*.zlf").OrderBy(x => x).ToArray();
                 Assert.Equal(5, traces.Length);
