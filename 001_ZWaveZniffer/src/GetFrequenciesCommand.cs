@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Threading;
 using Utils.UI;
 using ZWave;
@@ -10,6 +9,7 @@ using ZWave.Layers.Transport;
 using ZWave.Xml.FrameHeader;
 using ZWave.ZnifferApplication;
 using ZWaveZniffer.Interfaces;
+using ZWaveZniffer.Services;
 
 namespace ZWaveZniffer
 {
@@ -24,16 +24,19 @@ namespace ZWaveZniffer
                 ZnifferModel.State != AppDocumentStates.Paused));
         }
 
+        /// <summary>The container's, which chooses the frequencies to list.</summary>
+        public DataSourceService DataSourceService { get; set; }
+
         #region Overrides
         /// <summary>
-        /// Asks the module on the capture's port, free while the capture is not started; without its
-        /// answer the definition's frequencies are listed, chosen as DataSourceService.GetRadioFrequencies
-        /// chooses them (test frequencies only for a system version).
+        /// Asks the module on the capture's port, free while the capture is not started, and lists
+        /// what DataSourceService.GetRadioFrequencies chooses from its answer: none without one.
         /// </summary>
         protected override void ExecuteInner(object parameter, CancellationToken cancellationToken)
         {
             var answer = new Dictionary<byte, RFrequency>();
             byte[] codes = null;
+            RadioFrequency current;
             if (ZnifferModel.DataSource is SerialPortDataSource port)
             {
                 using (var client = new ZnifferApplicationLayer(new SessionLayer(), new ZnifferFrameLayer(null), new SerialPortTransportLayer()).CreateZniffer())
@@ -45,13 +48,11 @@ namespace ZWaveZniffer
                     }
                 }
             }
-            var frequencies = answer.Count > 0
-                ? answer.Select(x => new RadioFrequency(x.Key) { Name = x.Value.Name, Text = x.Value.Name })
-                : ZnifferService.FrameDefinition.RadioFrequency.Where(x => codes == null || codes.Contains(x.Code));
-            var isSystemVersion = ZnifferService.ZWaveDefinition?.CommandClasses.FirstOrDefault(x => x.KeyId == 1)?.Command.FirstOrDefault(x => x.Name == "ASSIGN_ID")?.Param?.Count > 0;
+            DataSourceService.DataSourceModel.FrequencyDictionary = answer;
+            var frequencies = DataSourceService.GetRadioFrequencies(out current, ZnifferModel.CurrentFrequency, codes);
             ZnifferModel.Frequencies = ZnifferModel.Frequencies ?? new ObservableCollection<RadioFrequency>();
             ZnifferModel.Frequencies.Clear();
-            foreach (var frequency in frequencies.Where(x => isSystemVersion || !(x.Name != null && x.Name.Length > 2 && x.Name.StartsWith("TF"))))
+            foreach (var frequency in frequencies)
                 ZnifferModel.Frequencies.Add(frequency);
         }
         #endregion

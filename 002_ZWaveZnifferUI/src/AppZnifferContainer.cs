@@ -167,6 +167,7 @@ namespace ZWaveZnifferUI
                 model.DebugDataSource = debugDataSource;
 
                 model.InitializeCommands(service);
+                model.GetFrequenciesCommand.DataSourceService = DataSourceService as DataSourceService;
                 service.ZnifferModel = model;
 
                 // Dictionary.Add throws on a duplicate key, so callers must check Exists first.

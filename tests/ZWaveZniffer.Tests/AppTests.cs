@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -10,7 +11,7 @@ using Xunit;
 using ZWave;
 using ZWave.Enums;
 using ZWave.Layers;
-using ZWave.Xml.Application;
+using ZWave.Xml.FrameHeader;
 using ZWave.ZnifferApplication;
 using ZWaveZniffer.Enums;
 using ZWaveZniffer.Services;
@@ -77,28 +78,20 @@ namespace ZWaveZniffer.Tests
             }
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void GetFrequencies_WithoutModuleListsTheDefinitionsFrequencies_TestOnesOnlyForASystemVersion(bool isSystemVersion)
+        [Fact]
+        public void GetFrequencies_WithoutModuleListsNone()
         {
-            // No module answers on this port: the definition's frequencies are offered.
+            // No module answers on this port: no frequency is offered, neither the definition's,
+            // nor those listed before, nor an earlier probe's answer.
             var service = Harness.Join(new SerialZnifferService(), new SerialPortDataSource("znf_no_such_port", BaudRates.BaudRate115200));
-            var zwaveXml = Changed(Harness.Container.ZWaveDefinitionXmlFilePath, AssignId, isSystemVersion ? AssignIdWithParam : AssignId);
-            service.ZWaveDefinition = ZWaveDefinition.Load(zwaveXml);
-            File.Delete(zwaveXml);
             var model = (ZnifferModel)service.ZnifferModel;
+            model.Frequencies = new ObservableCollection<RadioFrequency>(service.FrameDefinition.RadioFrequency);
+            Harness.Container.DataSourceModel.FrequencyDictionary[0x00] = new RFrequency("EU", 2);
 
             Assert.True(model.GetFrequenciesCommand.CanExecute(null));
             model.GetFrequenciesCommand.Execute(null);
 
-            var expected = service.FrameDefinition.RadioFrequency.Select(x => x.Name).Where(x => isSystemVersion || !x.StartsWith("TF"));
-            Assert.Equal(expected, model.Frequencies.Select(x => x.Name));
-            Assert.Equal(isSystemVersion, model.Frequencies.Any(x => x.Name == "TF_866"));
-
-            // Run again, the list is refilled, not added to.
-            model.GetFrequenciesCommand.Execute(null);
-            Assert.Equal(expected, model.Frequencies.Select(x => x.Name));
+            Assert.Empty(model.Frequencies);
 
             foreach (var state in new[] { AppDocumentStates.Started, AppDocumentStates.Paused })
             {

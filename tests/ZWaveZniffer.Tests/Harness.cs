@@ -64,6 +64,7 @@ namespace ZWaveZniffer.Tests
             model.FrameInfoSettings.FillFrom(container.UISO.FrameInfoView);
             model.DataSource = dataSource;
             model.InitializeCommands(service);
+            model.GetFrequenciesCommand.DataSourceService = (DataSourceService)container.DataSourceService;
             service.ZnifferModel = model;
             return service;
         }
