@@ -50,6 +50,7 @@ namespace ZWaveZniffer
                         var attachmentEx = ZnifferService.SecurityManager.GetNewlyAddedNetworkKeysAttachment();
                         if (attachmentEx != null)
                             ZWave.StorageWriter.SetAttachments(ZnifferModel.SaveFileDialog.FileName, ZnifferService.SessionId, new StorageAttachment[] { attachmentEx });
+                        ZnifferModel.HasUnsavedData = false;
                     }
                     catch (IOException e)
                     {
@@ -74,18 +75,17 @@ namespace ZWaveZniffer
                                 _signal.WaitOne();
                             }
                         }
+                        ZnifferModel.HasUnsavedData = false;
                     }
                     catch (IOException e)
                     {
-                        // The event is set on error so that a later wait does not find a stale
+                        // The event is reset on error so that a later wait does not find a stale
                         // state.
-                        _signal.Set();
+                        _signal.Reset();
                         ZnifferService.ShowDialog(new MessageBoxViewModel { HasCancel = false }, new Utils.UI.DialogSettings { Title = "Z-Wave Zniffer", Description = e.Message, IsModal = true });
                     }
                 }
             }
-            // The unsaved flag is cleared even when the dialog was cancelled or the save failed.
-            ZnifferModel.HasUnsavedData = false;
         }
     }
 }
