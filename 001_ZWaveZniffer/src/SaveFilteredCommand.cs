@@ -18,12 +18,9 @@ namespace ZWaveZniffer
 
         protected override bool CanCancelInner(object parameter) { return true; }
 
-        /// <summary>
-        /// This writes to the dialog's current file name, not to the FileName property.
-        /// </summary>
         protected override void ExecuteInner(object parameter, CancellationToken cancellationToken)
         {
-            ZnifferModel.TraceModel.SaveFilteredFrames(ZnifferModel.SaveFileDialog.FileName, ZnifferModel.StorageHeader, ZnifferService.SessionId, cancellationToken);
+            ZnifferModel.TraceModel.SaveFilteredFrames(FileName, ZnifferModel.StorageHeader, ZnifferService.SessionId, cancellationToken);
         }
     }
 }
