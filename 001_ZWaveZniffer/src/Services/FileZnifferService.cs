@@ -18,8 +18,8 @@ namespace ZWaveZniffer.Services
   public class FileZnifferService : ZnifferService
   {
     /// <summary>
-    /// Blocks Open until the reader reports the data source as set; Open also sets it itself when
-    /// opening throws.
+    /// Blocks Open until the reader reports the data source as set; Open resets it when opening
+    /// throws.
     /// </summary>
     private AutoResetEvent _signal = new AutoResetEvent(false);
 
@@ -93,10 +93,11 @@ namespace ZWaveZniffer.Services
           this._signal.WaitOne();
         }
       }
-      catch (Exception)
+      catch (Exception e)
       {
-        // Releases the wait handle so a failed open does not leave a later waiter blocked.
-        this._signal.Set();
+        // A failed open leaves no stale signal for the next open, and says why it failed.
+        this._signal.Reset();
+        ShowDialog(new MessageBoxViewModel { HasCancel = false }, new Utils.UI.DialogSettings { Title = "Z-Wave Zniffer", Description = e.Message, IsModal = true });
       }
     }
 
