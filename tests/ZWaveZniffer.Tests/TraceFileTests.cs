@@ -48,6 +48,12 @@ namespace ZWaveZniffer.Tests
             Assert.Equal(new byte[] { 0xC0, 0xFF, 0xEE, 0x01 }, frames[0].HomeId);
             service.Dispose();
             File.Delete(path);
+
+            // A trace gone before it opens is reported, not shown as an empty trace without a word.
+            var gone = Harness.Open(path);
+            Assert.Empty(gone.ZnifferModel.TraceModel.ZnifferFrames);
+            Assert.Contains(Harness.Dialogs, x => x.Contains(Path.GetFileName(path)));
+            gone.Dispose();
         }
 
         [Fact]
@@ -227,15 +233,24 @@ namespace ZWaveZniffer.Tests
         {
             var path = Harness.WriteTrace(ThreeFrames.Take(2), null, Attachment(AttachmentTypes.Session, 1, "Kitchen"));
             var service = Harness.Open(path);
+            var model = (ZnifferModel)service.ZnifferModel;
+            model.HasUnsavedData = true;
+            // A save that fails or is cancelled leaves the data unsaved.
+            Answer(Path.Combine(Harness.TempFile(""), "gone.txt"));
+            Run(model.SaveCommand);
+            Harness.Answer = (dialog, settings) => false;
+            Run(model.SaveCommand);
+            Assert.True(model.HasUnsavedData);
             var saved = Harness.TempFile(".txt");
             Answer(saved);
 
-            Run(((ZnifferModel)service.ZnifferModel).SaveCommand);
+            Run(model.SaveCommand);
 
             var lines = File.ReadAllLines(saved);
             Assert.Equal(3, lines.Length);
             Assert.Equal(Harness.Record4x(ThreeFrames[0]).GetHex(), lines[0]);
             Assert.Equal(Harness.Record4x(ThreeFrames[1]).GetHex(), lines[1]);
+            Assert.False(model.HasUnsavedData);
             service.Dispose();
             File.Delete(saved);
             File.Delete(path);
@@ -243,6 +258,7 @@ namespace ZWaveZniffer.Tests
 
         [Theory]
         [InlineData("filtered")]
+        [InlineData("filtered, named by the caller")]
         [InlineData("selected")]
         public void SavedFilteredOrSelectedFramesOpenAgainAsATraceOfJustThoseFrames(string part)
         {
@@ -251,14 +267,23 @@ namespace ZWaveZniffer.Tests
             var model = (ZnifferModel)service.ZnifferModel;
             var trace = (TraceViewModel)model.TraceModel;
             var saved = Harness.TempFile(".zlf");
-            if (part == "filtered")
+            if (part.StartsWith("filtered"))
             {
                 // What ColumnFilterOkCommand does once FilterViewModel has filled the filter in.
                 trace.FilterObject.FilterSource = new ushort[] { 2 };
                 trace.FilterObject.IsEnabled = true;
                 service.RefreshZnifferFrames(trace, CancellationToken.None);
-                Answer(saved);
-                model.SaveFilteredDialogCommand.Execute(null);
+                if (part == "filtered")
+                {
+                    Answer(saved);
+                    model.SaveFilteredDialogCommand.Execute(null);
+                }
+                else
+                {
+                    // The save dialog has since been used for another file.
+                    model.SaveFileDialog.FileName = Harness.TempFile(".zlf");
+                    new SaveFilteredCommand(service, saved).Execute(null);
+                }
             }
             else
             {
@@ -279,12 +304,14 @@ namespace ZWaveZniffer.Tests
             File.Delete(path);
         }
 
-        /// <summary>Answers the save dialog with fileName.</summary>
+        /// <summary>Answers the save dialog with fileName, and OK to any message.</summary>
         private static void Answer(string fileName)
         {
             Harness.Answer = (dialog, settings) =>
             {
-                ((SaveFileDialogViewModel)dialog).FileName = fileName;
+                var save = dialog as SaveFileDialogViewModel;
+                if (save != null)
+                    save.FileName = fileName;
                 return true;
             };
         }
