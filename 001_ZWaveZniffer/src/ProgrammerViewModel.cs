@@ -68,7 +68,7 @@ namespace ZWaveZniffer
             if (System.IO.File.Exists("Debug.xml"))
                 this.DebugModel = DebugModelObject.Open("Debug.xml");
             // The default progress callback is set first and then replaced by OnProgress on the
-            // next lines, so ProgressMessage, ProgressValue and ProgressMaximum are never updated.
+            // next lines, which updates ProgressMessage, ProgressValue and ProgressMaximum alike.
             this.SetDefaultProgressCallback();
             this.ConfirmationCallback = OnConfirmation;
             this.ProgressCallback = OnProgress;
@@ -96,6 +96,9 @@ namespace ZWaveZniffer
 
         private void OnProgress(string text, int current, int total)
         {
+            this.ProgressMessage = text;
+            this.ProgressValue = current;
+            this.ProgressMaximum = total;
         }
 
         private bool OnConfirmation(string text, LogLevels logLevel, LogIndents indentBefore, LogIndents indentAfter)
