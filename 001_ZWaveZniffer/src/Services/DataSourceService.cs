@@ -271,17 +271,21 @@ namespace ZWaveZniffer.Services
                 result = client.ApiVersion;
 
                 RadioFrequency fres = null;
-                DataSourceModel.FrequencyDictionary = client.GetFrequencies();
-
-                //Change forced Frequence into Zniffer to get correct frequencies anyway
-                if (!string.IsNullOrEmpty(DataSourceModel.ForceFrequency) && DataSourceModel.FrequencyDictionary.Any(i => i.Value.Name == DataSourceModel.ForceFrequency.ToUpper()))
+                // Ports are probed in parallel: one probe at a time fills and reads the model's table.
+                lock (DataSourceModel)
                 {
-                    client.Frequency = DataSourceModel.FrequencyDictionary.FirstOrDefault(i => i.Value.Name.ToLower() == DataSourceModel.ForceFrequency.ToLower()).Key;
+                    DataSourceModel.FrequencyDictionary = client.GetFrequencies();
+
+                    //Change forced Frequence into Zniffer to get correct frequencies anyway
+                    if (!string.IsNullOrEmpty(DataSourceModel.ForceFrequency) && DataSourceModel.FrequencyDictionary.Any(i => i.Value.Name == DataSourceModel.ForceFrequency.ToUpper()))
+                    {
+                        client.Frequency = DataSourceModel.FrequencyDictionary.FirstOrDefault(i => i.Value.Name.ToLower() == DataSourceModel.ForceFrequency.ToLower()).Key;
+                    }
+
+                    GetRadioFrequencies(out fres, client.Frequency, client.Frequencies);
+
+                    DataSourceModel.CurrentFrequency = fres;
                 }
-
-                GetRadioFrequencies(out fres, client.Frequency, client.Frequencies);
-
-                DataSourceModel.CurrentFrequency = fres;
 
                 // Stops the device after the probe so the port is left idle for later use.
                 client.Stop();
