@@ -76,7 +76,9 @@ namespace ZWaveZniffer.Services
       if (this.ZnifferModel.State != AppDocumentStates.Paused)
         this.StorageWriter.Open(this.ZnifferModel.StoragePath, this.ZnifferModel.StorageHeader);
 
-      // zniffer
+      // zniffer; the devices of an earlier start are released first
+      this.Zniffer?.Dispose();
+      this.TextDevice?.Dispose();
       this.ZnifferApplicationLayer = new ZnifferApplicationLayer(new SessionLayer(), new ZnifferFrameLayer(this.FrameDefinition), new SerialPortTransportLayer() { SuppressDebugOutput = true });
       this.Zniffer = this.ZnifferApplicationLayer.CreateZniffer();
       this.Zniffer.SessionClient.AddSubstituteManager(new TransportServiceManager());
