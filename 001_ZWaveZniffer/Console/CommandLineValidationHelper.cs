@@ -58,8 +58,8 @@ namespace ZWaveZniffer
                     keyCommand = IsCommandKeyValid(key, fulleKey);
                     if (keyCommand != ConsoleCommands.None)
                     {
-                        // Add throws ArgumentException if the same option is given twice.
-                        result.Add(keyCommand, null);
+                        // An option given twice takes the value given last.
+                        result[keyCommand] = null;
                     }
                     else
                     {
