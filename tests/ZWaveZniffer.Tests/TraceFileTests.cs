@@ -280,8 +280,10 @@ namespace ZWaveZniffer.Tests
                 }
                 else
                 {
-                    // The save dialog has since been used for another file.
+                    // The save dialog has since been used for another file; a folder that is gone is reported.
                     model.SaveFileDialog.FileName = Harness.TempFile(".zlf");
+                    Run(new SaveFilteredCommand(service, Path.Combine(Harness.TempFile(""), "gone.zlf")));
+                    Assert.Contains(Harness.Dialogs, x => x != null && x.Contains("gone.zlf"));
                     new SaveFilteredCommand(service, saved).Execute(null);
                 }
             }
