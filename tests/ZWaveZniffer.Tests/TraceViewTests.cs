@@ -266,10 +266,12 @@ namespace ZWaveZniffer.Tests
         [Fact]
         public void TabReceivesNewFramesAndNetworkLoadCountsThem()
         {
-            // 40 frames in the first 20 s, one at 35 s and one at 100 s (more than two windows on).
+            // 40 frames in the first 20 s, one at 35 s, one at 100 s (more than two windows on) and
+            // one at 101 s, in the window the frame at 100 s opened.
             var frames = Enumerable.Range(0, 40).Select(i => Tuple.Create(i * 0.5, Harness.Singlecast(HomeA, 2, 3, (byte)i, 0x20, 0x02))).ToList();
             frames.Add(Tuple.Create(35.0, Harness.Singlecast(HomeA, 3, 2, 1, 0x20, 0x03, 0x00)));
             frames.Add(Tuple.Create(100.0, Harness.Singlecast(HomeA, 3, 2, 2, 0x20, 0x03, 0x00)));
+            frames.Add(Tuple.Create(101.0, Harness.Singlecast(HomeA, 3, 2, 3, 0x20, 0x03, 0x00)));
             var path = WriteTimedTrace(frames.ToArray());
             var service = Harness.Join(new FileZnifferService(), new FileDataSource(path));
             var model = (ZnifferModel)service.ZnifferModel;
@@ -281,7 +283,7 @@ namespace ZWaveZniffer.Tests
 
             service.Start(CancellationToken.None);
             Harness.Settle(service);
-            Assert.Equal(42, model.TraceModel.ZnifferFrames.Count);
+            Assert.Equal(43, model.TraceModel.ZnifferFrames.Count);
             Assert.Equal(model.TraceModel.ZnifferFrames.Select(x => x.Value), tab.ZnifferFrames.Select(x => x.Value));
 
             // A point closes each 30 s window: (frames - 1) / 30 + 1, and a zero point marks the gap.

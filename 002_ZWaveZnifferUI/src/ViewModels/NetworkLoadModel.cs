@@ -123,10 +123,10 @@ namespace ZWaveZnifferUI.ViewModels
                         this._networkLoadFramesTotal.Add(r);   
                     }
 
-                    // The current frame opens the new window. prev moves on by exactly one window,
-                    // not to this frame's time, so the windows stay aligned.
+                    // The current frame opens the new window. prev moves on by whole windows, up
+                    // to the one this frame falls in, so the windows stay aligned.
                     this.counter = 1;
-                    this.prev = this.prev.AddSeconds(this.PerSeconds);
+                    this.prev = this.prev.AddSeconds(Math.Floor(sec / this.PerSeconds) * this.PerSeconds);
                 }
             }
         }
