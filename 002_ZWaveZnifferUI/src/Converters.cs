@@ -175,7 +175,7 @@ public class BitMaskConverter : IValueConverter
                         first = false;
                     }
 
-            return b.GetHex();
+            return sb.ToString();
         }
         catch (Exception ex)
         {
@@ -714,10 +714,14 @@ public class TextDecorationsCellConverter : CellConverter, IValueConverter
                     case ApiTypes.ApplicationCommand:
                     case ApiTypes.SendData:
                     case ApiTypes.SendDataBridge:
+                        // A broadcast is underlined solid, a singlecast dotted.
                         if (!HeaderStore.GetIsBroadcast(item.HeaderType))
                         {
-                            HeaderStore.GetIsSinglecast(item.HeaderType);
+                            if (HeaderStore.GetIsSinglecast(item.HeaderType))
+                                td = _singleLine;
                         }
+                        else
+                            td = _doubleLine;
 
                         break;
                 }
