@@ -320,7 +320,8 @@ namespace ZWaveZnifferUI
 
         /// <summary>
         /// Runs port detection in the background; when it finishes, asks the user to choose if more
-        /// than one usable port was found, otherwise takes the first listed port.
+        /// than one usable port was found, otherwise takes the usable port, or with none the first
+        /// listed port.
         /// </summary>
         private void RunDetectWithPortSelection()
         {
@@ -356,7 +357,7 @@ namespace ZWaveZnifferUI
                         }
                         else
                         {
-                            _zc.DataSourceModel.CurrentPort = _zc.DataSourceModel.Ports.FirstOrDefault();
+                            _zc.DataSourceModel.CurrentPort = availablePorts.FirstOrDefault() ?? _zc.DataSourceModel.Ports.FirstOrDefault();
                         }
                     }
                 });
