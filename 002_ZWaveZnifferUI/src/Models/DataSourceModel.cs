@@ -146,7 +146,7 @@ namespace ZWaveZnifferUI.Models
         /// </summary>
         public void BeginInvoke(Action action)
         {
-            if (Application.Current.Dispatcher != null)
+            if (Application.Current?.Dispatcher != null)
                 Application.Current.Dispatcher.BeginInvoke(action);
             else
                 System.Threading.ThreadPool.QueueUserWorkItem((d) => action.Invoke());
@@ -157,7 +157,7 @@ namespace ZWaveZnifferUI.Models
         /// </summary>
         public void Invoke(Action action)
         {
-            if (Application.Current.Dispatcher != null)
+            if (Application.Current?.Dispatcher != null)
                 Application.Current.Dispatcher.Invoke(action);
             else
                 // Not a WPF application, won't invoke the event on a different thread
