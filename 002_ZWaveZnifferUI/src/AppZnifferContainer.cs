@@ -75,7 +75,7 @@ namespace ZWaveZnifferUI
             // working directory.
             if (File.Exists(configFile))
             {
-                var location = File.ReadAllText(configFile);
+                var location = File.ReadAllText(configFile).Trim();
                 var appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), location);
                 _zwaveAppXml = Path.Combine(appDataPath, ZwaveDefinitionFile);
                 _zwaveFrameXml = Path.Combine(appDataPath, FrameDefinitionFile);
