@@ -21,7 +21,7 @@ using ZWaveZnifferUI.Models;
 namespace ZWaveZniffer.Tests
 {
     /// <summary>
-    /// Jobs 12, 13 and 14: new, about, reload definitions, get frequencies; firmware update on the
+    /// New, about, reload definitions, get frequencies; firmware update on the
     /// programmer stand-in; settings kept between runs.
     /// </summary>
     public class AppTests

@@ -6,7 +6,7 @@ using Xunit;
 namespace ZWaveZniffer.Tests
 {
     /// <summary>
-    /// Job 15: the console program's own start, Program.Main, with its options.
+    /// The console program's own start, Program.Main, with its options.
     /// </summary>
     public class ConsoleTests
     {

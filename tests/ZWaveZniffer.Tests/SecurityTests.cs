@@ -17,7 +17,7 @@ using ZWaveZnifferUI.ViewModels;
 namespace ZWaveZniffer.Tests
 {
     /// <summary>
-    /// Job 8: network keys entered, loaded from a keys folder, read from a trace and saved into it;
+    /// Network keys entered, loaded from a keys folder, read from a trace and saved into it;
     /// S0 decryption of a selected frame; the S2 stand-in.
     /// </summary>
     public class SecurityTests

@@ -15,7 +15,7 @@ using ZWaveZnifferUI.ViewModels;
 namespace ZWaveZniffer.Tests
 {
     /// <summary>
-    /// Job 1 and 4: open a trace file, list its frames, open a part of it, save it, comment it.
+    /// Open a trace file, list its frames, open a part of it, save it, comment it.
     /// </summary>
     public class TraceFileTests
     {

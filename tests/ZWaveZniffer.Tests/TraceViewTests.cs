@@ -15,7 +15,7 @@ using ZWaveZnifferUI.ViewModels;
 namespace ZWaveZniffer.Tests
 {
     /// <summary>
-    /// Jobs 5, 6, 7, 9, 10 and 11: filter, find, go to, highlight, frame details, tabs, network
+    /// Filter, find, go to, highlight, frame details, tabs, network
     /// load and GML export, run through the trace view's and the ZnifferModel's commands.
     /// </summary>
     public class TraceViewTests
