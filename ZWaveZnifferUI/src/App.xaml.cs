@@ -378,7 +378,7 @@ namespace ZWaveZnifferUI
             string nullKey = args.HasArgument("NULL_KEY") ? args.GetArgumentString("NULL_KEY") : null;
             _zc.DataSourceModel.ForcePort = args.HasArgument("c") ? args.GetArgumentString("c") : null; // target port 
             _zc.DataSourceModel.ForceFrequency = args.HasArgument("f") ? args.GetArgumentString("f") : null; // force frequency
-            string keepMinutes = args.HasArgument("a") ? args.GetArgumentString("a") : null; // auto-capture to block size
+            string blockSize = args.HasArgument("a") ? args.GetArgumentString("a") : null; // auto-capture to block size
             string tracePath = args.HasArgument("t") ? args.GetArgumentString("t") : nullKey;
             bool isZnifferFile = !string.IsNullOrEmpty(tracePath) && File.Exists(tracePath);
 
@@ -478,7 +478,7 @@ namespace ZWaveZnifferUI
                     _zc.DataSourceModel.StoragePath = tracePath;
                 }
                 int keep;
-                if (!string.IsNullOrEmpty(keepMinutes) && int.TryParse(keepMinutes, out keep))
+                if (!string.IsNullOrEmpty(blockSize) && int.TryParse(blockSize, out keep))
                 {
                     // Block size has a floor of 10, e.g. a value of 3 becomes 10.
                     keep = keep < 10 ? 10 : keep;

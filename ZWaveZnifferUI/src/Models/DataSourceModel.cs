@@ -102,8 +102,7 @@ namespace ZWaveZnifferUI.Models
             // Checked for null because raising an event with no subscribers would throw.
             if (this.BusySet != null)
             {
-                Utils.Events.EventArgs<bool> e = new Utils.Events.EventArgs<bool>(isBusy);
-                this.BusySet(e);
+                this.BusySet(new Utils.Events.EventArgs<bool>(isBusy));
             }
         }
         #endregion

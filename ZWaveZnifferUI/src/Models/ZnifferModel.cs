@@ -33,7 +33,7 @@ namespace ZWaveZnifferUI.Models
         private string _connectionName;
         private bool _isBusy;
         private string _busyMessage;
-        private bool _mIsCancelling;
+        private bool _isCancelling;
         private string _keysPath;
         private IZnifferFrameModel _frameInfoModel;
         private ObservableCollection<ITraceModel> _traceViewModels = new ObservableCollection<ITraceModel>();
@@ -236,7 +236,7 @@ namespace ZWaveZnifferUI.Models
         /// <summary>
         /// Setting IsCancelling always resets IsShowMessage to false.
         /// </summary>
-        public bool IsCancelling { get { return this._mIsCancelling; } set { this._mIsCancelling = value; this.IsShowMessage = false; this.RaisePropertyChanged("IsCancelling"); } }
+        public bool IsCancelling { get { return this._isCancelling; } set { this._isCancelling = value; this.IsShowMessage = false; this.RaisePropertyChanged("IsCancelling"); } }
         public string KeysPath { get { return this._keysPath; } set { this._keysPath = value; this.Notify("KeysPath"); } }
         public IZnifferFrameModel FrameInfoModel { get { return _frameInfoModel; } set { _frameInfoModel = value; this.RaisePropertyChanged("FrameInfoModel"); } }
         public StorageHeader StorageHeader { get; set; }

@@ -70,8 +70,8 @@ namespace ZWaveZnifferUI.ViewModels
                     // Each entry is rebuilt from its name, port and description and wrapped so it
                     // can be selected.
                     this.DataSources.Add(new SelectableItem<IDataSource>(
-                                             new SocketDataSource((dataSource).SourceName, dataSource.Port)
-                                                 { Description = (dataSource).Description }));
+                                             new SocketDataSource(dataSource.SourceName, dataSource.Port)
+                                                 { Description = dataSource.Description }));
                 }
             }
         }

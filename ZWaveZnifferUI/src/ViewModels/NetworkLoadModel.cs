@@ -119,7 +119,7 @@ namespace ZWaveZnifferUI.ViewModels
                     // Only one is added, however long the gap.
                     if (sec > 2 * this.PerSeconds)
                     {
-                        r = new NetRef(itemRef.Value) { Delta = (ushort)0 };
+                        r = new NetRef(itemRef.Value) { Delta = 0 };
                         this._networkLoadFramesTotal.Add(r);   
                     }
 

@@ -14,7 +14,7 @@ namespace ZWaveZnifferUI.ViewModels
         /// <summary>
         /// Starting length of the selected part, 50 MiB (52,428,800).
         /// </summary>
-        private const int delta = 1024 * 1024 * 50;
+        private const int InitialLength = 1024 * 1024 * 50;
 
         private long _fromPosition, _toPosition;
 
@@ -24,7 +24,7 @@ namespace ZWaveZnifferUI.ViewModels
         /// The three parts share one scale. Offset plus length plus padding is the total that file
         /// positions are taken as fractions of.
         /// </summary>
-        private double _offsetPart, _lengthPart = delta, _paddingPart;
+        private double _offsetPart, _lengthPart = InitialLength, _paddingPart;
 
         #region Implementation of IDialogModel
 

@@ -342,7 +342,7 @@ namespace ZWaveZnifferUI.Views
                 {
                      // Invoke runs synchronously, so exceptions thrown inside the delegate reach
                      // the catch blocks below.
-                     Dispatcher.Invoke((Action)(() =>
+                     Dispatcher.Invoke(() =>
                         {
                                 DataGrid1.UpdateLayout();
                                 DataGrid1.ScrollIntoView(item);
@@ -367,7 +367,7 @@ namespace ZWaveZnifferUI.Views
                                     dgr.IsSelected = true;
                                 }
 
-                     }));
+                     });
                 }
                 catch (ArgumentOutOfRangeException)
                 {
