@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Threading;
 namespace ZWaveZniffer
 {
-    // ?DestNode: for src/dest;
-    // @DestNode;
     public class FNodeIdCommand : CommandBaseEx
     {
         Interfaces.ITraceModel CurrentTraceModel;

@@ -1,8 +1,6 @@
 using System.Threading;
 namespace ZWaveZniffer
 {
-    // ? h -c command;
-    //@h-c;
     public class HClearCommand: CommandBaseEx
     {
         Interfaces.ITraceModel CurrentTraceModel;

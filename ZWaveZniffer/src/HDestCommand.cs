@@ -2,8 +2,6 @@ using System.Threading;
 
 namespace ZWaveZniffer
 {
-    // ? h-cB command;
-    // @h-cB;
     public class HDestCommand : CommandBaseEx
     {
         Interfaces.ITraceModel CurrentTraceModel;

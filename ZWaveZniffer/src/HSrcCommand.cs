@@ -1,8 +1,6 @@
 using System.Threading;
 namespace ZWaveZniffer
 {
-    // ? h-cS command;
-    // @h-cS;
     public class HSrcCommand : CommandBaseEx
     {
         Interfaces.ITraceModel CurrentTraceModel;

@@ -1,8 +1,6 @@
 using System.Threading;
 namespace ZWaveZniffer
 {
-    // ?h-B: for src/dest;
-    // @h-B;
     public class HSrcDestCommand : CommandBaseEx
     {
         Interfaces.ITraceModel CurrentTraceModel;

@@ -2,8 +2,6 @@ using System.Threading;
 
 namespace ZWaveZniffer
 {
-    // ? load-key command;
-    // none
     public class LoadKeysCommand : CommandBaseEx
     {
         public Interfaces.IStoredKeysLoader StoredKeysLoader { get; set; }

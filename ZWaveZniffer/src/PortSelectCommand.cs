@@ -4,8 +4,6 @@ using ZWaveZniffer.Interfaces;
 
 namespace ZWaveZniffer
 {
-    // ok / lab
-    // p-1
     // Toggle serial port by given port number
     public class PortSelectCommand : CommandDataSourceBase
     {

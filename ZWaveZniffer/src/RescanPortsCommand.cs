@@ -3,7 +3,6 @@ using System.Threading;
 // ReSharper disable once CheckNamespace
 namespace ZWaveZniffer
 {
-    // @rp-command
     public class RescanPortsCommand : CommandDataSourceBase
     {
         public RescanPortsCommand(Interfaces.IDataSourceService dataSourceService) : base(dataSourceService) { }

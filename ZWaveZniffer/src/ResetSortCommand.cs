@@ -4,7 +4,6 @@ using ZWaveZniffer.Interfaces;
 
 namespace ZWaveZniffer
 {
-    // @reset-sort
     public class ResetSortCommand : CommandBaseEx
     {
         public ResetSortCommand(Interfaces.IZnifferService znifferService) : base(znifferService) { }

@@ -7,8 +7,6 @@ using ZWaveZniffer.Interfaces;
 
 namespace ZWaveZniffer
 {
-    // Ok command
-    // /s-capture
     // Store current captured data into file
     public class SaveCommand : CommandBaseEx
     {

@@ -4,7 +4,6 @@ using ZWaveZniffer.Interfaces;
 
 namespace ZWaveZniffer
 {
-    // ok
     public class SaveFileCommand : CommandContainerBase
     {
         public ISaveFileModel _saveFileDialog;

@@ -4,8 +4,6 @@ using ZWaveZniffer.Interfaces;
 
 namespace ZWaveZniffer
 {
-    // ? /save-filtered
-    // filepath;
     // Save filtered frames into file
     public class SaveFilteredCommand: CommandBaseEx
     {

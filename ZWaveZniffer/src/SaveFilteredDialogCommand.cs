@@ -3,8 +3,6 @@ using System.Threading;
 namespace ZWaveZniffer
 {
     /// <summary>
-    /// - lab command
-    /// 
     /// Save filtered frames into file
     /// </summary>
     public class SaveFilteredDialogCommand : CommandBaseEx

@@ -4,8 +4,7 @@ using ZWaveZniffer.Interfaces;
 
 namespace ZWaveZniffer
 {
-    // ? save-selected
-    // ? Save selected items into file
+    // Save selected items into file
     public class SaveSelectedCommand: CommandBaseEx
     {
         public string FileName { get; set; }

@@ -2,8 +2,6 @@ using System.Threading;
 
 namespace ZWaveZniffer
 {
-    // ? save
-    // bool - forceDialog
     public class SaveSelectedDialogCommand : CommandBaseEx
     {
         const string MFilter1 = "Zniffer files (*.zlf;*.zwlf)|*.zlf;*.zwlf|Trace files (*.zwlf)|*.zwlf|All Files|*.*";

@@ -2,8 +2,6 @@ using System.Threading;
 
 namespace ZWaveZniffer
 {
-    // ok
-    // /b
     // Stop capturing
     public class StopCommand: CommandBaseEx
     {

@@ -3,8 +3,6 @@ using ZWaveZniffer.Interfaces;
 
 namespace ZWaveZniffer
 {
-    // Ok command
-    // none
     // Apply current filter
     public class ToggleFilterCommand : CommandBaseEx
     {
