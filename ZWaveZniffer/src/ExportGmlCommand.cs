@@ -13,7 +13,7 @@ namespace ZWaveZniffer
         /// <summary>
         /// File dialog filter as description|pattern pairs: GML files first, then all files.
         /// </summary>
-        private const string MFilter1 = "Graph files (*.gml)|*.gml|" + "All Files|*.*";
+        private const string FileDialogFilter = "Graph files (*.gml)|*.gml|" + "All Files|*.*";
 
         public ExportGmlCommand(IZnifferService znifferService)
             : base(znifferService)
@@ -24,9 +24,8 @@ namespace ZWaveZniffer
         #region Overrides
         protected override void ExecuteInner(object parameter, CancellationToken cancellationToken)
         {
-            ZnifferModel.SaveFileDialog.Filter = MFilter1;
-            bool isResult = ZnifferService.ShowDialog(ZnifferModel.SaveFileDialog, new DialogSettings());
-            if (isResult == true)
+            ZnifferModel.SaveFileDialog.Filter = FileDialogFilter;
+            if (ZnifferService.ShowDialog(ZnifferModel.SaveFileDialog, new DialogSettings()))
             {
                 var homes = new Dictionary<int, ZHome>();
                 foreach (var item in ZnifferModel.TraceModel.ZnifferFrames)
@@ -42,13 +41,12 @@ namespace ZWaveZniffer
         #endregion
 
         /// <summary>
-        /// A holds the line number of the first frame seen for an edge, and B holds how many frames
-        /// used that edge.
+        /// The line number of the first frame seen for an edge, and how many frames used that edge.
         /// </summary>
         private struct TwoIntegers
         {
-            public int A { get; set; }
-            public int B { get; set; }
+            public int FirstLineNo { get; set; }
+            public int FrameCount { get; set; }
         }
 
         private class ZHome
@@ -87,14 +85,14 @@ namespace ZWaveZniffer
             {
                 if (!Edges.ContainsKey(edge))
                 {
-                    Edges.Add(edge, new TwoIntegers { A = lineNo, B = 1 });
+                    Edges.Add(edge, new TwoIntegers { FirstLineNo = lineNo, FrameCount = 1 });
                 }
                 else
                 {
                     // TwoIntegers is a struct, so the modified copy must be written back into the
                     // dictionary.
                     var v = Edges[edge];
-                    v.B += 1;
+                    v.FrameCount += 1;
                     Edges[edge] = v;
                 }
             }
@@ -186,9 +184,9 @@ namespace ZWaveZniffer
             // at index 1000 gives 1002→1005.
             sw.WriteLine("        source {0}", index + (byte)(edgeKey >> 8));
             sw.WriteLine("        target {0}", index + (byte)edgeKey);
-            sw.WriteLine("        value {0}", edgeValue.B);
+            sw.WriteLine("        value {0}", edgeValue.FrameCount);
             // For example, "L:42 C:3" means first seen on line 42 and used by 3 frames.
-            sw.WriteLine("        label \"L:{0} C:{1}\"", edgeValue.A, edgeValue.B);
+            sw.WriteLine("        label \"L:{0} C:{1}\"", edgeValue.FirstLineNo, edgeValue.FrameCount);
             sw.WriteLine("    ]");
         }
 

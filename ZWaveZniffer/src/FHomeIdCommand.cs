@@ -31,13 +31,13 @@ namespace ZWaveZniffer
 
                 // Defaults to true with no parameter. bool.TryParse sets false for text it cannot
                 // parse, such as "yes".
-                bool isAppend = true;
+                bool isDisplay = true;
                 if (parameter != null)
                 {
-                    string strIsAppend = parameter as string;
-                    if (strIsAppend != null)
+                    string strIsDisplay = parameter as string;
+                    if (strIsDisplay != null)
                     {
-                        bool.TryParse(strIsAppend, out isAppend);
+                        bool.TryParse(strIsDisplay, out isDisplay);
                     }
                 }
 
@@ -51,14 +51,14 @@ namespace ZWaveZniffer
                 {
                     // True replaces the list with this home id. False keeps adding excluded ids,
                     // but starts fresh when switching away from display mode.
-                    if ((CurrentTraceModel.FilterObject.IsDisplayHomeId && isAppend == false) || isAppend == true)
+                    if ((CurrentTraceModel.FilterObject.IsDisplayHomeId && isDisplay == false) || isDisplay == true)
                     {
                         filterHomeId.Clear();
                     }
                 }
 
                 // The mode is recorded after the check above, which reads the previous mode.
-                CurrentTraceModel.FilterObject.IsDisplayHomeId = isAppend;
+                CurrentTraceModel.FilterObject.IsDisplayHomeId = isDisplay;
                 filterHomeId.Add(new ByteIndex[4]
                     {
                         new ByteIndex(di.HomeId[0]),

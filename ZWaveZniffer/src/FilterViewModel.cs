@@ -52,20 +52,20 @@ namespace ZWaveZniffer
         /// <summary>
         /// The header kinds are those of the loaded frame definition.
         /// </summary>
-        public void FillFrom(FilterObject findFilterObject)
+        public void FillFrom(FilterObject filterObject)
         {
             HeaderFilters = HeaderStore.Headers.Values.OrderBy(x => x.Key)
-                .Select(x => new SelectableItem<HeaderFilter>(new HeaderFilter(x.Key, x.Name)) { IsSelected = Contains(findFilterObject.FilterData, x.Key) })
+                .Select(x => new SelectableItem<HeaderFilter>(new HeaderFilter(x.Key, x.Name)) { IsSelected = Contains(filterObject.FilterData, x.Key) })
                 .ToList();
             SpeedFilters = new[] { new SpeedFilter(0, "9.6K"), new SpeedFilter(1, "40K"), new SpeedFilter(2, "100K"), new SpeedFilter(3, "100K LR") }
-                .Select(x => new SelectableItem<SpeedFilter>(x) { IsSelected = Contains(findFilterObject.FilterSpeed, x.Speed) })
+                .Select(x => new SelectableItem<SpeedFilter>(x) { IsSelected = Contains(filterObject.FilterSpeed, x.Speed) })
                 .ToList();
-            Source = findFilterObject.FilterSource == null ? null : string.Join(", ", findFilterObject.FilterSource);
-            Destination = findFilterObject.FilterDestination == null ? null : string.Join(", ", findFilterObject.FilterDestination);
-            RssiFrom = findFilterObject.FilterRssi != null && findFilterObject.FilterRssi.Length == 2 ? findFilterObject.FilterRssi[0].ToString() : null;
-            RssiTo = findFilterObject.FilterRssi != null && findFilterObject.FilterRssi.Length == 2 ? findFilterObject.FilterRssi[1].ToString() : null;
-            HomeId = FormatPatterns(findFilterObject.FilterHomeId, "");
-            Payload = FormatPatterns(findFilterObject.FilterPayload, " ");
+            Source = filterObject.FilterSource == null ? null : string.Join(", ", filterObject.FilterSource);
+            Destination = filterObject.FilterDestination == null ? null : string.Join(", ", filterObject.FilterDestination);
+            RssiFrom = filterObject.FilterRssi != null && filterObject.FilterRssi.Length == 2 ? filterObject.FilterRssi[0].ToString() : null;
+            RssiTo = filterObject.FilterRssi != null && filterObject.FilterRssi.Length == 2 ? filterObject.FilterRssi[1].ToString() : null;
+            HomeId = FormatPatterns(filterObject.FilterHomeId, "");
+            Payload = FormatPatterns(filterObject.FilterPayload, " ");
         }
 
         /// <summary>

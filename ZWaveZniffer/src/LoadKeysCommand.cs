@@ -46,8 +46,7 @@ namespace ZWaveZniffer
         void UpdateFrame()
         {
             ZnifferService.UpdateFrameInfo(null);
-            var isOk = ZnifferModel.FrameInfoModel.IsDecrypted;
-            if (!isOk)
+            if (!ZnifferModel.FrameInfoModel.IsDecrypted)
                 ZnifferModel.FrameInfoModel.ErrorMessage = "Incorrect key. Please click on \"Decrypt\" button and try again.";
             else
                 ZnifferModel.FrameInfoModel.ErrorMessage = "";

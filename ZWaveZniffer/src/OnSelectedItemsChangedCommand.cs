@@ -140,9 +140,9 @@ namespace ZWaveZniffer
             while (CurrentTraceModel.UserSelectedItem != null)
             {
                 ZnifferModel.FrameInfoModel.Reset();
-                var finalize = CurrentTraceModel.UserSelectedItem;
+                var userSelectedItem = CurrentTraceModel.UserSelectedItem;
                 CurrentTraceModel.UserSelectedItem = null;
-                var dataItem = ZnifferService.InnerZnifferFrames.GetItem(finalize);
+                var dataItem = ZnifferService.InnerZnifferFrames.GetItem(userSelectedItem);
                 if (dataItem != null)
                 {
                     if ((dataItem.ApiType == ApiTypes.ApplicationCommandHandlerMulticast) || (dataItem.ApiType == ApiTypes.ApplicationCommandHandlerBridge))
@@ -179,14 +179,14 @@ namespace ZWaveZniffer
                                 l.Add(new StringFamilyTree { Value = System.Text.Encoding.ASCII.GetString(dataItem.DataBuffer) });
                             else
                             {
-                                if ((dataItem.DataBuffer.Length > 4))
+                                if (dataItem.DataBuffer.Length > 4)
                                 {
                                     string caption;
                                     // When byte 1 is zero and the buffer is long enough, the
                                     // layout is shifted by one byte and read as a programmer
                                     // command. Data skips the header and drops the final byte; for
                                     // a 10-byte buffer that leaves bytes 5 to 8.
-                                    if (dataItem.DataBuffer[1] == (byte)0 && dataItem.DataBuffer.Length > 5)
+                                    if (dataItem.DataBuffer[1] == 0 && dataItem.DataBuffer.Length > 5)
                                     {
                                         caption = ((ProgrammerCommandTypes)dataItem.DataBuffer[4]).ToString() + " (Programmer)";
                                         l.Add(new StringFamilyTree { Name = "Length", Value = dataItem.DataBuffer[2].GetHex() });

@@ -12,7 +12,7 @@ namespace ZWaveZniffer
     /// </summary>
     public class OpenCommand : CommandContainerBase
     {
-        private const string MFilter1 = "Zniffer files (*.zlf;*.zwlf)|*.zlf;*.zwlf|Trace files (*.zwlf)|*.zwlf|All Files|*.*";
+        private const string FileDialogFilter = "Zniffer files (*.zlf;*.zwlf)|*.zlf;*.zwlf|Trace files (*.zwlf)|*.zwlf|All Files|*.*";
 
         private readonly OpenFileDialogViewModel _openFileDialog = new OpenFileDialogViewModel();
 
@@ -23,7 +23,7 @@ namespace ZWaveZniffer
 
         protected override void ExecuteInner(object parameter, CancellationToken cancellationToken)
         {
-            _openFileDialog.Filter = MFilter1;
+            _openFileDialog.Filter = FileDialogFilter;
             if (_showDialog(_openFileDialog, new DialogSettings()))
             {
                 // A file without a trace header is refused before it becomes the data source.

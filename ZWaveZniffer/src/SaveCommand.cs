@@ -11,7 +11,7 @@ namespace ZWaveZniffer
     public class SaveCommand : CommandBaseEx
     {
         AutoResetEvent _signal;
-        const string MFilter1 = "Zniffer files (*.zlf;*.zwlf)|*.zlf;*.zwlf|Trace files (*.zwlf)|*.zwlf|Raw data Files|*.txt|All Files|*.*";
+        const string FileDialogFilter = "Zniffer files (*.zlf;*.zwlf)|*.zlf;*.zwlf|Trace files (*.zwlf)|*.zwlf|Raw data Files|*.txt|All Files|*.*";
 
         public SaveCommand(Interfaces.IZnifferService znifferService): base(znifferService)
         {
@@ -27,7 +27,7 @@ namespace ZWaveZniffer
         /// </summary>
         protected override void ExecuteInner(object parameter, CancellationToken cancellationToken)
         {
-            ZnifferModel.SaveFileDialog.Filter = MFilter1;
+            ZnifferModel.SaveFileDialog.Filter = FileDialogFilter;
             if (ZnifferService.ShowDialog(ZnifferModel.SaveFileDialog, new Utils.UI.DialogSettings()))
             {
                 // savePath - файл с данными

@@ -7,7 +7,7 @@ namespace ZWaveZniffer
     /// </summary>
     public class SaveFilteredDialogCommand : CommandBaseEx
     {
-        const string MFilter1 = "Zniffer files (*.zlf;*.zwlf)|*.zlf;*.zwlf|Trace files (*.zwlf)|*.zwlf|All Files|*.*";
+        const string FileDialogFilter = "Zniffer files (*.zlf;*.zwlf)|*.zlf;*.zwlf|Trace files (*.zwlf)|*.zwlf|All Files|*.*";
 
         public SaveFilteredDialogCommand(Interfaces.IZnifferService znifferService): base(znifferService) 
         {
@@ -20,7 +20,7 @@ namespace ZWaveZniffer
         /// </summary>
         protected override void ExecuteInner(object parameter, CancellationToken cancellationToken) 
         {
-            ZnifferModel.SaveFileDialog.Filter = SaveFilteredDialogCommand.MFilter1;
+            ZnifferModel.SaveFileDialog.Filter = SaveFilteredDialogCommand.FileDialogFilter;
             if (ZnifferService.ShowDialog(ZnifferModel.SaveFileDialog, new Utils.UI.DialogSettings()) && ZnifferModel.SaveFileDialog.FileName != null)
                 new Commands.CommandRunner().ExecuteAsync(new SaveFilteredCommand(ZnifferService, ZnifferModel.SaveFileDialog.FileName), null);
         }

@@ -4,7 +4,7 @@ namespace ZWaveZniffer
 {
     public class SaveSelectedDialogCommand : CommandBaseEx
     {
-        const string MFilter1 = "Zniffer files (*.zlf;*.zwlf)|*.zlf;*.zwlf|Trace files (*.zwlf)|*.zwlf|All Files|*.*";
+        const string FileDialogFilter = "Zniffer files (*.zlf;*.zwlf)|*.zlf;*.zwlf|Trace files (*.zwlf)|*.zwlf|All Files|*.*";
 
         public SaveSelectedDialogCommand(Interfaces.IZnifferService znifferService): base(znifferService) 
         {
@@ -19,7 +19,7 @@ namespace ZWaveZniffer
         {
             if(ZnifferModel.TraceModel.SelectedItems != null && ZnifferModel.TraceModel.SelectedItems.Count > 0)
             { 
-                ZnifferModel.SaveFileDialog.Filter = SaveSelectedDialogCommand.MFilter1;
+                ZnifferModel.SaveFileDialog.Filter = SaveSelectedDialogCommand.FileDialogFilter;
                 if (ZnifferService.ShowDialog(ZnifferModel.SaveFileDialog, new Utils.UI.DialogSettings()) && ZnifferModel.SaveFileDialog.FileName != null)
                     new Commands.CommandRunner().ExecuteAsync(new SaveSelectedCommand(ZnifferService, ZnifferModel.SaveFileDialog.FileName), null);
             }

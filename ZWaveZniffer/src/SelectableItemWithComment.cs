@@ -10,7 +10,7 @@ namespace ZWaveZniffer
     public class SelectableItemWithComment<T> : EntityBase, ISelectableItem<T>
     {
 
-        private string _mComment = "";
+        private string _comment = "";
 
         public bool IsSelected
         {
@@ -43,8 +43,8 @@ namespace ZWaveZniffer
 
         public string Comment
         {
-            get { return _mComment; }
-            set { _mComment = value; Notify("Comment"); }
+            get { return _comment; }
+            set { _comment = value; Notify("Comment"); }
         }
 
         public override string ToString()

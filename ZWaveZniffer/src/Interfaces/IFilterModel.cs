@@ -10,7 +10,7 @@ namespace ZWaveZniffer.Interfaces
     IList<SelectableItem<SpeedFilter>> SpeedFilters { get; set; }
     bool IsPopupOpen { get; set; }
     string Name { get; set; }
-    void FillFrom(FilterObject findFilterObject);
+    void FillFrom(FilterObject filterObject);
     /// <summary>
     /// Unlike FillFrom, writing into a filter object also requires a ZWaveDefinition.
     /// </summary>
