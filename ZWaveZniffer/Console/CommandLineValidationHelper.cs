@@ -45,17 +45,17 @@ namespace ZWaveZniffer
                 if (arg.StartsWith("-"))
                 {
                     string key = arg;
-                    string fulleKey = null;
+                    string fullKey = null;
                     // A "--" argument is matched only on the long key and a "-" argument only on
                     // the short key, because the unused key is passed as null and no wrapper has a
                     // null key.
                     if (arg.StartsWith("--"))
                     {
                         key = null;
-                        fulleKey = arg;
+                        fullKey = arg;
                     }
 
-                    keyCommand = IsCommandKeyValid(key, fulleKey);
+                    keyCommand = IsCommandKeyValid(key, fullKey);
                     if (keyCommand != ConsoleCommands.None)
                     {
                         // An option given twice takes the value given last.
@@ -176,12 +176,12 @@ namespace ZWaveZniffer
         /// Returns None when neither key matches; that value is the parser's signal for an unknown
         /// option.
         /// </summary>
-        private static ConsoleCommands IsCommandKeyValid(string key, string fulleKey)
+        private static ConsoleCommands IsCommandKeyValid(string key, string fullKey)
         {
             var result = ConsoleCommands.None;
 
             var argumentWrapper =
-                CommandsList.FirstOrDefault(x => x.CmdKey == key || x.CmdFullKey == fulleKey);
+                CommandsList.FirstOrDefault(x => x.CmdKey == key || x.CmdFullKey == fullKey);
             if (argumentWrapper != null)
             {
                 result = argumentWrapper.Command;

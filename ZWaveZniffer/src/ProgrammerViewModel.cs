@@ -32,7 +32,7 @@ namespace ZWaveZniffer
         private const string Path = @"BradeFen\Z-Wave Zniffer Firmaware Upgrade Logs";
         private const int KeepFilesCount = 5;
 
-        private bool _strorageCanWrite = false;
+        private bool _storageCanWrite = false;
         private StorageWriter _storageWriter;
 
         /// <summary>
@@ -129,12 +129,12 @@ namespace ZWaveZniffer
             // A new handler is attached on every call, so calling this more than once makes each
             // transmitted chunk reach the storage writer more than once.
             this.ProgrammerApplicationLayer.TransportLayer.DataTransmitted += this.TransportLayer_DataTransmitted;
-            var ass = Assembly.GetExecutingAssembly();
+            var assembly = Assembly.GetExecutingAssembly();
             // Calibration data is padded to 128 KB and the loaders to 2 KB; gaps in the hex
             // records are filled with Constants.BLANK_VALUE.
-            this.Programmer.CalibrationData = HexFileHelper.GetBytes(HexFileHelper.ReadIntelHexData(GetResourceTextFile(ass, "ZW050x_calibration_en_JTCK_ref_auto.hex"), Constants.BLANK_VALUE), S128Kb, Constants.BLANK_VALUE, true);
-            this.Programmer.UsbLoader1 = HexFileHelper.GetBytes(HexFileHelper.ReadIntelHexData(GetResourceTextFile(ass, "usb_loader_part1.hex"), Constants.BLANK_VALUE), S2Kb, Constants.BLANK_VALUE, true);
-            this.Programmer.UsbLoader2 = HexFileHelper.GetBytes(HexFileHelper.ReadIntelHexData(GetResourceTextFile(ass, "usb_loader_part2.hex"), Constants.BLANK_VALUE), S2Kb, Constants.BLANK_VALUE, true);
+            this.Programmer.CalibrationData = HexFileHelper.GetBytes(HexFileHelper.ReadIntelHexData(GetResourceTextFile(assembly, "ZW050x_calibration_en_JTCK_ref_auto.hex"), Constants.BLANK_VALUE), S128Kb, Constants.BLANK_VALUE, true);
+            this.Programmer.UsbLoader1 = HexFileHelper.GetBytes(HexFileHelper.ReadIntelHexData(GetResourceTextFile(assembly, "usb_loader_part1.hex"), Constants.BLANK_VALUE), S2Kb, Constants.BLANK_VALUE, true);
+            this.Programmer.UsbLoader2 = HexFileHelper.GetBytes(HexFileHelper.ReadIntelHexData(GetResourceTextFile(assembly, "usb_loader_part2.hex"), Constants.BLANK_VALUE), S2Kb, Constants.BLANK_VALUE, true);
         }
 
         /// <summary>
@@ -143,11 +143,11 @@ namespace ZWaveZniffer
         /// </summary>
         private static string GetResourceTextFile(Assembly assembly, string resName)
         {
-            var ns = assembly.GetManifestResourceNames().FirstOrDefault(x => x.EndsWith(resName));
+            var resourceName = assembly.GetManifestResourceNames().FirstOrDefault(x => x.EndsWith(resName));
             var result = string.Empty;
-            if (ns != null)
+            if (resourceName != null)
             {
-                using (var stream = assembly.GetManifestResourceStream(ns))
+                using (var stream = assembly.GetManifestResourceStream(resourceName))
                     if (stream != null)
                         using (var reader = new System.IO.StreamReader(stream))
                             result = reader.ReadToEnd();
@@ -157,9 +157,9 @@ namespace ZWaveZniffer
 
         void TransportLayer_DataTransmitted(object sender, EventArgs<DataChunk> e)
         {
-            // Traffic is written to the trace only while _strorageCanWrite is set, so it can be
+            // Traffic is written to the trace only while _storageCanWrite is set, so it can be
             // switched on and off without detaching the handler.
-            if (this._strorageCanWrite)
+            if (this._storageCanWrite)
                 this._storageWriter.Write(e.Value);
         }
 
@@ -174,12 +174,12 @@ namespace ZWaveZniffer
             foreach (var file in new System.IO.DirectoryInfo(folder).GetFiles("*.zlf").OrderByDescending(x => x.Name).Skip(KeepFilesCount - 1))
                 file.Delete();
             this._storageWriter.Open(System.IO.Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".zlf"), new StorageHeader());
-            this._strorageCanWrite = true;
+            this._storageCanWrite = true;
         }
 
         private void CloseTraceFile()
         {
-            this._strorageCanWrite = false;
+            this._storageCanWrite = false;
             this._storageWriter.Close();
         }
 
@@ -490,12 +490,12 @@ namespace ZWaveZniffer
                 if (SerialPortDataSource.GetAutoProgType(this.Programmer.DataSource.SourceName) == AutoProgDeviceTypes.AutoProgDevice700Usb)
                     break;
             }
-            var temp10 = new byte[8];
+            var skippedBytes = new byte[8];
             // Bytes 0x500-0x507 are never written (see the two writes below), so any non-0xFF data
             // there would be lost and is only warned about.
-            Array.Copy(data, 0x500, temp10, 0, 8);
-            if (temp10.Any(t => t != 0xFF))
-                this.LogService.LogWarning(Utils.Tools.FormatStr("Data at 0x500...0x507 is not empty: {0}", Utils.Tools.GetHex(temp10)));
+            Array.Copy(data, 0x500, skippedBytes, 0, 8);
+            if (skippedBytes.Any(t => t != 0xFF))
+                this.LogService.LogWarning(Utils.Tools.FormatStr("Data at 0x500...0x507 is not empty: {0}", Utils.Tools.GetHex(skippedBytes)));
             // Writes everything from 2 KB up while the loader occupies sector 0. Progress is
             // scaled to the whole 128 KB image.
             var d5 = this.Programmer.WriteFlash(data, S2Kb, S2Kb, length - S2Kb, (current, total) =>

@@ -106,8 +106,7 @@ namespace ZWaveZniffer
 
             // ctx.Value holds the receive sub-state as a byte; any value outside the enum falls to
             // the default case and marks the frame Incompleted.
-            var value = (Frame4xReceiveStates)ctx.Value;
-            switch (value)
+            switch ((Frame4xReceiveStates)ctx.Value)
             {
                 case Frame4xReceiveStates.SOF_HUNT:
                     if (data == (int)FrameMarkers.DataSof) // SOF
@@ -305,8 +304,7 @@ namespace ZWaveZniffer
 
             if (parserCtx.CurrentIndex > 0 && parserCtx.State == ParserStates.Completed)
             {
-                var xdata = parserBuffer.Take(parserCtx.CurrentIndex).ToArray();
-                dataItem = CreateDataItem(apiType, timeStamp, frameDefinition, isOutcome, sessionId, hasRssi, xdata);
+                dataItem = CreateDataItem(apiType, timeStamp, frameDefinition, isOutcome, sessionId, hasRssi, parserBuffer.Take(parserCtx.CurrentIndex).ToArray());
             }
 
             return dataItem;
@@ -362,7 +360,7 @@ namespace ZWaveZniffer
                     if (data.Length > index)
                     {
                         var frameType = data[index++];
-                        if ((frameType == 0x03) && (data.Length > index))
+                        if ((frameType == (byte)FrameMarkers.Data) && (data.Length > index))
                         {
                             var gfskFrame = data[index++];
                             // A zero byte after type 0x03 means there is no payload, so no data is
@@ -373,7 +371,7 @@ namespace ZWaveZniffer
                                 dataItem.SetData(data.Skip(index).ToArray());
                             }
                         }
-                        if ((frameType == 0x02) && (data.Length > index))
+                        if ((frameType == (byte)FrameMarkers.WakeupData) && (data.Length > index))
                         {
                             dataItem.SetData(data.Skip(index).ToArray());
                             dataItem.WakeUpBeamType = ZnifferApplication.Enums.WakeUpBeamTypes.Beam;

@@ -230,13 +230,13 @@ namespace ZWaveZniffer.Services
         {
             var result = ZnifferApiVersion.Undefined;
             GetVersionResult res = null;
-            bool notBusy = true;
+            bool isBusy = true;
           
             if (client.Connect(new SerialPortDataSource(port.SourceName, BaudRates.BaudRate115200)) == CommunicationStatuses.Done)
             {
                 // Reaching Connect marks the port as not busy; "busy" is shown only when neither
                 // rate could connect.
-                notBusy = false;
+                isBusy = false;
                 res = client.GetVersion();
                 if (!cancellationToken.IsCancellationRequested && !res)
                 {
@@ -254,7 +254,7 @@ namespace ZWaveZniffer.Services
                 client.Disconnect();
                 if (client.Connect(new SerialPortDataSource(port.SourceName, BaudRates.BaudRate230400)) == CommunicationStatuses.Done)
                 {
-                    notBusy = false;
+                    isBusy = false;
                     res = client.GetVersion();
                     if (!cancellationToken.IsCancellationRequested && !res)
                     {
@@ -292,7 +292,7 @@ namespace ZWaveZniffer.Services
             }
             else
             {
-                if (notBusy)
+                if (isBusy)
                 {
                     port.Version = "busy";
                 }
@@ -474,7 +474,7 @@ namespace ZWaveZniffer.Services
 
         public IEnumerable<IDataSource> GetUdpJLinkDataSources()
         {
-            var result = new UdpJLinkDiscoveryService()
+            return new UdpJLinkDiscoveryService()
                 .DiscoverTcpDevices().Select(x =>
                 {
                     // Discovered devices are always given port 4901; the description is empty when
@@ -483,13 +483,11 @@ namespace ZWaveZniffer.Services
                     ipDs.Description = x.SerialNo ?? "";
                     return ipDs;
                 });
-            return result;
         }
 
         public IEnumerable<IDataSource> GetSerialPortDataSources()
         {
-            var result = FillSerialPorts();
-            return result;
+            return FillSerialPorts();
         }
 
         /// <summary>

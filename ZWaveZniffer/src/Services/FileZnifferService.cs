@@ -113,33 +113,33 @@ namespace ZWaveZniffer.Services
 
           if (attachment != null && attachment.Type == AttachmentTypes.NetworkKeys)
           {
-            var _networkKey = (NetworkKeysAttachment)attachment;
+            var networkKey = (NetworkKeysAttachment)attachment;
             // Keys are registered as they are read, so only frames that come after this attachment
             // in the file can use them.
-            this.SecurityManager.AddSecurityKeys(_networkKey.NetworkKeys);
-            this.SecurityManager.AddTempSecurityKeys(_networkKey.TempNetworkKeys);
+            this.SecurityManager.AddSecurityKeys(networkKey.NetworkKeys);
+            this.SecurityManager.AddTempSecurityKeys(networkKey.TempNetworkKeys);
           }
           else if (attachment != null && attachment.Type == AttachmentTypes.FrameComment)
           {
-            var _frameComment = (FrameCommentAttachment)attachment;
+            var frameComment = (FrameCommentAttachment)attachment;
           } else if (attachment != null && attachment.Type == AttachmentTypes.Session)
           {
-            var _session = (SessionAttachment)attachment;
+            var session = (SessionAttachment)attachment;
             // A concurrent dictionary is updated atomically. Any other dictionary gets a plain
             // add-or-replace, and in both cases the last name read for a key wins.
-            if (this.Sessions as ConcurrentDictionary<int, string> is ConcurrentDictionary<int, string> dic)
+            if (this.Sessions is ConcurrentDictionary<int, string> dic)
             {
-              dic.AddOrUpdate(_session.Key, _session.Name, (key, name) =>
+              dic.AddOrUpdate(session.Key, session.Name, (key, name) =>
               {
-                return _session.Name;
+                return session.Name;
               });
             }
             else
             {
-              if (!this.Sessions.ContainsKey(_session.Key))
-                this.Sessions.Add(_session.Key, _session.Name);
+              if (!this.Sessions.ContainsKey(session.Key))
+                this.Sessions.Add(session.Key, session.Name);
               else
-                this.Sessions[_session.Key] = _session.Name;
+                this.Sessions[session.Key] = session.Name;
             }
           }
         }
@@ -239,7 +239,7 @@ namespace ZWaveZniffer.Services
       }
     }
 
-    private void ParsePtiDataChunk(ApiTypes tmpapiType, DataChunk dc, byte[] tmpData)
+    private void ParsePtiDataChunk(ApiTypes apiType, DataChunk dc, byte[] tmpData)
     {
       // [9B] [0F] [09] [CA][84][98][34][4D][4A][AA] [BE][FC] [C5][5D]
       // [9B] [03] [5A] [5D]
@@ -259,7 +259,7 @@ namespace ZWaveZniffer.Services
       }
     }
 
-    private ParserCtx ParseZniffer4xDataChunk(DataChunk dc, byte[] data, ParserCtx _parserCtx, byte[] _parserBuffer)
+    private ParserCtx ParseZniffer4xDataChunk(DataChunk dc, byte[] data, ParserCtx parserCtx, byte[] parserBuffer)
     {
       if (data != null && data.Length > 0)
       {
@@ -268,41 +268,41 @@ namespace ZWaveZniffer.Services
           byte dToReplace = 0;
           // Parsing one byte can complete a frame; the last byte of a chunk is flagged so the
           // parser can finish a frame that ends there.
-          _parserCtx = ZnifferFrame4xParser.Parse(_parserCtx, data[i], true, i + 1 == data.Length);
-          if (_parserBuffer.Length > _parserCtx.CurrentIndex)
+          parserCtx = ZnifferFrame4xParser.Parse(parserCtx, data[i], true, i + 1 == data.Length);
+          if (parserBuffer.Length > parserCtx.CurrentIndex)
           {
-            dToReplace = _parserBuffer[_parserCtx.CurrentIndex];
-            _parserBuffer[_parserCtx.CurrentIndex++] = data[i];
+            dToReplace = parserBuffer[parserCtx.CurrentIndex];
+            parserBuffer[parserCtx.CurrentIndex++] = data[i];
           }
 
-          var dataItem = ZnifferFrame4xParser.GetDataItem(dc.ApiType, dc.TimeStamp, FrameDefinition, dc.IsOutcome, dc.SessionId, _parserCtx, true, dToReplace, _parserBuffer);
+          var dataItem = ZnifferFrame4xParser.GetDataItem(dc.ApiType, dc.TimeStamp, FrameDefinition, dc.IsOutcome, dc.SessionId, parserCtx, true, dToReplace, parserBuffer);
           this.ProcessFrameReceived(dataItem);
         }
       }
       // The returned context is what the caller stores, so state carries over to the next chunk of
       // the same session.
-      return _parserCtx;
+      return parserCtx;
     }
 
-    private ParserCtx ParseZniffer3xDataChunk(DataChunk dc, byte[] data, ParserCtx _parserCtx, byte[] _parserBuffer)
+    private ParserCtx ParseZniffer3xDataChunk(DataChunk dc, byte[] data, ParserCtx parserCtx, byte[] parserBuffer)
     {
       if (data != null && data.Length > 0)
       {
         for (int i = 0; i < data.Length; i++)
         {
           byte dToReplace = 0;
-          _parserCtx = ZnifferFrame3xParser.Parse(_parserCtx, data[i], i + 1 == data.Length);
-          if (_parserBuffer.Length > _parserCtx.CurrentIndex)
+          parserCtx = ZnifferFrame3xParser.Parse(parserCtx, data[i], i + 1 == data.Length);
+          if (parserBuffer.Length > parserCtx.CurrentIndex)
           {
-            dToReplace = _parserBuffer[_parserCtx.CurrentIndex];
-            _parserBuffer[_parserCtx.CurrentIndex++] = data[i];
+            dToReplace = parserBuffer[parserCtx.CurrentIndex];
+            parserBuffer[parserCtx.CurrentIndex++] = data[i];
           }
 
-          var dataItem = ZnifferFrame3xParser.GetDataItem(dc.ApiType, dc.TimeStamp, FrameDefinition, dc.IsOutcome, dc.SessionId, _parserCtx, dToReplace, _parserBuffer);
+          var dataItem = ZnifferFrame3xParser.GetDataItem(dc.ApiType, dc.TimeStamp, FrameDefinition, dc.IsOutcome, dc.SessionId, parserCtx, dToReplace, parserBuffer);
           this.ProcessFrameReceived(dataItem);
         }
       }
-      return _parserCtx;
+      return parserCtx;
     }
 
     /// <summary>
@@ -310,19 +310,19 @@ namespace ZWaveZniffer.Services
     /// reset.
     /// </summary>
     private static ParserCtx GetParserCtx(UInt16 cid,
-      Dictionary<UInt16, ParserCtx> _parserCtxs)
+      Dictionary<UInt16, ParserCtx> parserCtxs)
     {
-      if (!_parserCtxs.ContainsKey(cid))
-        _parserCtxs.Add(cid, new ParserCtx());
-      return _parserCtxs[cid];
+      if (!parserCtxs.ContainsKey(cid))
+        parserCtxs.Add(cid, new ParserCtx());
+      return parserCtxs[cid];
     }
 
     private static byte[] GetParserBuffer(UInt16 cid,
-      Dictionary<UInt16, byte[]> _parserBuffers)
+      Dictionary<UInt16, byte[]> parserBuffers)
     {
-      if (!_parserBuffers.ContainsKey(cid))
-        _parserBuffers.Add(cid, new byte[255]);
-      return _parserBuffers[cid];
+      if (!parserBuffers.ContainsKey(cid))
+        parserBuffers.Add(cid, new byte[255]);
+      return parserBuffers[cid];
     }
 
     private void mStorageReader_FileDataSourceSet(object sender, DataSourceSetEventArgs e)

@@ -109,15 +109,15 @@ namespace ZWaveZniffer.Services
                         {
                             apitype = ApiTypes.PTI;
                         }
-                        else if ((frame[headerLength] == 248 && frame[12] == (byte)85) ||
-                                 (frame[headerLength] == 252 && frame[12] == (byte)85))
+                        else if ((frame[headerLength] == 248 && frame[12] == 85) ||
+                                 (frame[headerLength] == 252 && frame[12] == 85))
                         {
                             apitype = ApiTypes.PTI;
                         }
                     }
 
                     mStorageReader_DataReceived(this,
-                        new EventArgs<DataChunk>(new DataChunk(frame, (ushort)SessionId, false, apitype)));
+                        new EventArgs<DataChunk>(new DataChunk(frame, SessionId, false, apitype)));
                 }
             }
             else
@@ -135,13 +135,13 @@ namespace ZWaveZniffer.Services
                 ((CaptureSettings.HasDurationValue && (DateTime.Now - StorageWriter.CreatedAt).TotalMinutes > CaptureSettings.BlockDuration) ||
                  (CaptureSettings.HasSizeValue && StorageWriter.TotalBytes > CaptureSettings.BlockSize * 1024)))
             {
-                var streamModel = CaptureSettings.GetFileName();
-                StringExt._DLOG("AutoSplit: {0}", streamModel);
-                ZnifferModel.StoragePath = streamModel;
+                var fileName = CaptureSettings.GetFileName();
+                StringExt._DLOG("AutoSplit: {0}", fileName);
+                ZnifferModel.StoragePath = fileName;
                 StorageWriter.Close();
-                StorageWriter.Open(streamModel, ZnifferModel.StorageHeader);
+                StorageWriter.Open(fileName, ZnifferModel.StorageHeader);
                 // Displayed frames are cleared through Invoke so the list matches the new file.
-                Invoke.Invoke(new Action(ClearZnifferFrames));
+                Invoke.Invoke(ClearZnifferFrames);
             }
             StorageWriter.Write(e.Value);
         }
