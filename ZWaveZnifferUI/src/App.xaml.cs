@@ -28,7 +28,7 @@ namespace ZWaveZnifferUI
         private AppZnifferContainer _zc;
         private UIStatusObject _uiso;
         private MainWindow _window;
-        private static readonly XmlSerializer MuiSerializer = new XmlSerializer(typeof(UIStatusObject));
+        private static readonly XmlSerializer UIStatusSerializer = new XmlSerializer(typeof(UIStatusObject));
         private StreamWriter _log;
         /// <summary>
         /// Persists the UI status even when startup never loaded it, falling back to defaults so
@@ -116,7 +116,7 @@ namespace ZWaveZnifferUI
         {
             UIStatusObject uiStatus = null;
             StringReader reader = new StringReader(uiSettings);
-            try { uiStatus = (UIStatusObject)MuiSerializer.Deserialize(reader); } catch (Exception) { }
+            try { uiStatus = (UIStatusObject)UIStatusSerializer.Deserialize(reader); } catch (Exception) { }
             finally { reader.Close(); }
             uiStatus = uiStatus ?? new UIStatusObject();
             return uiStatus;
@@ -129,7 +129,7 @@ namespace ZWaveZnifferUI
         {
             StringBuilder builder = new StringBuilder();
             StringWriter writer = new StringWriter(builder);
-            try { MuiSerializer.Serialize(writer, uiStatus); } catch (Exception) { }
+            try { UIStatusSerializer.Serialize(writer, uiStatus); } catch (Exception) { }
             finally { writer.Close(); }
             return builder.ToString();
         }

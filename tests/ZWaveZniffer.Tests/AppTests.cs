@@ -174,7 +174,7 @@ namespace ZWaveZniffer.Tests
             }
 
             var text = Serialize(uiso);
-            var back = (UIStatusObject)MuiSerializer.Deserialize(new StringReader(text));
+            var back = (UIStatusObject)UIStatusSerializer.Deserialize(new StringReader(text));
 
             Assert.Equal(text, Serialize(back));
             Assert.Equal(new object[] { false, 1024, 768, "127.0.0.1", 4905, "COM7", "COM8", (byte)9, "/tmp/keys", "127.0.0.2;127.0.0.3", false, 5 },
@@ -211,12 +211,12 @@ namespace ZWaveZniffer.Tests
         }
 
         // The serializer App keeps the settings with (App derives from WPF's Application, which cannot load under Mono).
-        private static readonly XmlSerializer MuiSerializer = new XmlSerializer(typeof(UIStatusObject));
+        private static readonly XmlSerializer UIStatusSerializer = new XmlSerializer(typeof(UIStatusObject));
 
         private static string Serialize(UIStatusObject uiStatus)
         {
             var writer = new StringWriter();
-            MuiSerializer.Serialize(writer, uiStatus);
+            UIStatusSerializer.Serialize(writer, uiStatus);
             return writer.ToString();
         }
 
