@@ -305,9 +305,9 @@ internal static class BrushRes
         {
             // ConvertFromString throws on a string it cannot parse. That exception propagates to
             // the caller.
-            var objBrush = System.Windows.Media.ColorConverter.ConvertFromString(itemFrameColor.Color);
-            if (objBrush is Color colorBrush)
-                brush = new SolidColorBrush(colorBrush);
+            var parsedColor = System.Windows.Media.ColorConverter.ConvertFromString(itemFrameColor.Color);
+            if (parsedColor is Color color)
+                brush = new SolidColorBrush(color);
             else
                 brush = new SolidColorBrush(Colors.White);
             brush.Freeze();
